@@ -1,0 +1,551 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using MideVia.Classes.Objects;
+using MailEssentials.Logger;
+using MideVia.Classes.Statics;
+
+namespace MideVia.Classes.Core
+{
+    public class PermissionCommand
+    {
+        public void PermissionPatch(FilePermission permission)
+        {
+            Common.LogInThread("Permission Action Started");
+            Common.LogInThread("FileType: {0}", permission.FileType);
+            Common.LogInThread("FileNameOrPath: {0}", permission.FileNameOrPath);
+            Common.LogInThread("AccountName: {0}", permission.AccountName);
+            Common.LogInThread("FileSystemRights: {0}", permission.FileSystemRights);
+            Common.LogInThread("AccessControlType: {0}", permission.AccessControlType);
+
+            if(permission.FileType == PermissionFileType.FilePath)
+            {
+                string fileOrDirPath = Path.Combine(Common.RootFolder, permission.FileNameOrPath);
+
+                if (permission.FileNameOrPath.StartsWith("\\") == true)
+                {
+                    fileOrDirPath = Path.Combine(Common.RootFolder, permission.FileNameOrPath.Remove(0, 1));
+                }
+
+                string backupFilePath = fileOrDirPath + "." + Common.Patch.ID + ".bak";
+                bool isDir = false;
+
+                FileAttributes attr = File.GetAttributes(fileOrDirPath); 
+                if((attr & FileAttributes.Directory) == FileAttributes.Directory)
+                {
+                    isDir = true;
+                }
+                if(isDir == true)
+                {
+                    DirectorySecurity fileSecurity = Directory.GetAccessControl(fileOrDirPath);
+                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+
+                    var authorizationPrevList = new List<FilePermission>();
+                    foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
+                    {
+                        FilePermission permissionList = new FilePermission();
+                        permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                        permissionList.AccountName = accessRule.IdentityReference.Value;
+                        permissionList.AccessControlType = accessRule.AccessControlType;
+                        permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                        permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                        authorizationPrevList.Add(permissionList);
+                    }
+
+                    //Apply file System rights
+
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(
+                        permission.AccountName,
+                        (FileSystemRights)permission.FileSystemRights,
+                        InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                        PropagationFlags.None,
+                        permission.AccessControlType));
+
+                    var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    var authorizationCurrentList = new List<FilePermission>();
+                    foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
+                    {
+                        FilePermission permissionList = new FilePermission();
+                        permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                        permissionList.AccountName = accessRule.IdentityReference.Value;
+                        permissionList.AccessControlType = accessRule.AccessControlType;
+                        permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                        permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                        authorizationCurrentList.Add(permissionList);
+                    }
+
+                    bool isPermissionDifferent = false;
+                    if (authorizationPrevList.Count != authorizationCurrentList.Count)
+                    {
+                        isPermissionDifferent = true;
+                    }
+                    else
+                    {
+                        foreach (var previous in authorizationPrevList)
+                        {
+                            bool isApplied = false;
+                            foreach (var current in authorizationCurrentList)
+                            {
+                                if ((current.AccessControlType == previous.AccessControlType) &&
+                                    (current.AccountName == previous.AccountName) &&
+                                    (current.FileNameOrPath == previous.FileNameOrPath) &&
+                                    (current.FileSystemRights == previous.FileSystemRights) &&
+                                    (current.FileType == previous.FileType) &&
+                                    (current.InheritanceFlags == previous.InheritanceFlags) &&
+                                    (current.PropagationFlags == previous.PropagationFlags))
+                                {
+                                    isApplied = true;
+                                    break;
+                                }
+                            }
+                            if (isApplied == false)
+                            {
+                                isPermissionDifferent = true;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (isPermissionDifferent == true)
+                    {
+                        Directory.SetAccessControl(fileOrDirPath, fileSecurity);
+
+                        //Save permission for rollback
+                        Common.BackupExecutionCommand.AddFolderPermissionExecution(authorizationCurrentList, authorizationPrevList, fileOrDirPath);
+                    }
+                    else
+                    {
+                        Common.LogInThread("Permission not different... Skipping");
+                    }
+                }
+                else
+                {
+                    FileSecurity fileSecurity = File.GetAccessControl(fileOrDirPath);
+                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+
+                    var prevAccessRuleCollection = new List<FilePermission>();
+                    foreach (FileSystemAccessRule fileSystemAccessRule in authorizationRuleCollection)
+                    {
+                        FilePermission permissionList = new FilePermission();
+                        permissionList.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
+                        permissionList.AccountName = fileSystemAccessRule.IdentityReference.Value;
+                        permissionList.AccessControlType = fileSystemAccessRule.AccessControlType;
+                        permissionList.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
+                        permissionList.PropagationFlags = fileSystemAccessRule.PropagationFlags;
+
+                        prevAccessRuleCollection.Add(permissionList);
+                    }
+
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(permission.AccountName, (FileSystemRights)permission.FileSystemRights, permission.AccessControlType));
+
+                    var newAccessRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    var currentPermissionList = new List<FilePermission>();
+                    foreach (FileSystemAccessRule fileSystemAccessRule in newAccessRuleCollection)
+                    {
+                        FilePermission permissionList = new FilePermission();
+                        permissionList.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
+                        permissionList.AccountName = fileSystemAccessRule.IdentityReference.Value;
+                        permissionList.AccessControlType = fileSystemAccessRule.AccessControlType;
+                        permissionList.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
+                        permissionList.PropagationFlags = fileSystemAccessRule.PropagationFlags;
+
+                        currentPermissionList.Add(permissionList);
+                    }
+
+                    bool isPermissionDifferent = false;
+                    if (prevAccessRuleCollection.Count != currentPermissionList.Count)
+                    {
+                        isPermissionDifferent = true;
+                    }
+                    else
+                    {
+                        foreach (var previous in prevAccessRuleCollection)
+                        {
+                            bool isApplied = false;
+                            foreach (var current in currentPermissionList)
+                            {
+                                if ((current.AccessControlType == previous.AccessControlType) &&
+                                    (current.AccountName == previous.AccountName) &&
+                                    (current.FileNameOrPath == previous.FileNameOrPath) &&
+                                    (current.FileSystemRights == previous.FileSystemRights) &&
+                                    (current.FileType == previous.FileType) &&
+                                    (current.InheritanceFlags == previous.InheritanceFlags) &&
+                                    (current.PropagationFlags == previous.PropagationFlags))
+                                {
+                                    isApplied = true;
+                                    break;
+                                }
+                            }
+                            if (isApplied == false)
+                            {
+                                isPermissionDifferent = true;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (isPermissionDifferent == true)
+                    {
+                        File.SetAccessControl(fileOrDirPath, fileSecurity);
+
+                        //Save permission for rollback
+                        Common.BackupExecutionCommand.AddFilePermissionExecution(currentPermissionList, prevAccessRuleCollection, fileOrDirPath);
+                    }
+                    else
+                    {
+                        Common.LogInThread("Permission not different... Skipping");
+                    }
+                }
+                Common.LogInThread("Permission set");
+            }
+            else
+            {
+                DirectoryInfo directoryInfo = new DirectoryInfo(Common.RootFolder);
+                FileInfo[] files = directoryInfo.GetFiles(permission.FileNameOrPath,SearchOption.AllDirectories);
+
+                foreach (var file in files)
+                {
+                    bool isDir = false;
+                    string backupFilePath = file.FullName + "." + Common.Patch.ID + ".bak";
+
+                    FileAttributes attr = File.GetAttributes(file.FullName);
+                    if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
+                    {
+                        isDir = true;
+                    }
+                    if (isDir == true)
+                    {
+                        DirectorySecurity fileSecurity = Directory.GetAccessControl(file.FullName);
+                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+
+                        var authorizationPrevList = new List<FilePermission>();
+                        foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
+                        {
+                            FilePermission permissionList = new FilePermission();
+                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                            permissionList.AccountName = accessRule.IdentityReference.Value;
+                            permissionList.AccessControlType = accessRule.AccessControlType;
+                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                            authorizationPrevList.Add(permissionList);
+                        }
+
+                        //Apply file System rights
+
+                        fileSecurity.AddAccessRule(new FileSystemAccessRule(
+                            permission.AccountName,
+                            (FileSystemRights)permission.FileSystemRights,
+                            InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                            PropagationFlags.None,
+                            permission.AccessControlType));
+
+                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        var authorizationCurrentList = new List<FilePermission>();
+                        foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
+                        {
+                            FilePermission permissionList = new FilePermission();
+                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                            permissionList.AccountName = accessRule.IdentityReference.Value;
+                            permissionList.AccessControlType = accessRule.AccessControlType;
+                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                            authorizationCurrentList.Add(permissionList);
+                        }
+
+                        bool isPermissionDifferent = false;
+                        foreach (var previous in authorizationPrevList)
+                        {
+                            foreach (var current in authorizationCurrentList)
+                            {
+                                if ((current.AccessControlType == previous.AccessControlType) &&
+                                    (current.AccountName == previous.AccountName) &&
+                                    (current.FileNameOrPath == previous.FileNameOrPath) &&
+                                    (current.FileSystemRights == previous.FileSystemRights) &&
+                                    (current.FileType == previous.FileType) &&
+                                    (current.InheritanceFlags == previous.InheritanceFlags) &&
+                                    (current.PropagationFlags == previous.PropagationFlags))
+                                {
+                                    isPermissionDifferent = true;
+                                    break;
+                                }
+                            }
+                            if (isPermissionDifferent == true)
+                            {
+                                break;
+                            }
+                        }
+                        if (isPermissionDifferent == true)
+                        {
+                            Directory.SetAccessControl(file.FullName, fileSecurity);
+
+                            //Save permission for rollback
+                            Common.BackupExecutionCommand.AddFolderPermissionExecution(authorizationCurrentList, authorizationPrevList, file.FullName);
+                        }
+                        else
+                        {
+                            Common.LogInThread("Permission not different... Skipping");
+                        }
+                    }
+                    else
+                    {
+                        FileSecurity fileSecurity = File.GetAccessControl(file.FullName);
+                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+
+                        // Record all the access rules
+                        var authorizationPrevList = new List<FilePermission>();
+                        foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
+                        {
+                            FilePermission permissionList = new FilePermission();
+                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                            permissionList.AccountName = accessRule.IdentityReference.Value;
+                            permissionList.AccessControlType = accessRule.AccessControlType;
+                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                            authorizationPrevList.Add(permissionList);
+                        }
+
+                        //Apply file System rights
+
+                        fileSecurity.AddAccessRule(new FileSystemAccessRule(permission.AccountName, (FileSystemRights)permission.FileSystemRights, permission.AccessControlType));
+
+                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        var authorizationCurrentList = new List<FilePermission>();
+                        foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
+                        {
+                            FilePermission permissionList = new FilePermission();
+                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
+                            permissionList.AccountName = accessRule.IdentityReference.Value;
+                            permissionList.AccessControlType = accessRule.AccessControlType;
+                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
+                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+
+                            authorizationCurrentList.Add(permissionList);
+                        }
+
+                        bool isPermissionDifferent = false;
+                        if (authorizationPrevList.Count != authorizationCurrentList.Count)
+                        {
+                            isPermissionDifferent = true;
+                        }
+                        else
+                        {
+                            foreach (var previous in authorizationPrevList)
+                            {
+                                bool isApplied = false;
+                                foreach (var current in authorizationCurrentList)
+                                {
+                                    if ((current.AccessControlType == previous.AccessControlType) &&
+                                        (current.AccountName == previous.AccountName) &&
+                                        (current.FileNameOrPath == previous.FileNameOrPath) &&
+                                        (current.FileSystemRights == previous.FileSystemRights) &&
+                                        (current.FileType == previous.FileType) &&
+                                        (current.InheritanceFlags == previous.InheritanceFlags) &&
+                                        (current.PropagationFlags == previous.PropagationFlags))
+                                    {
+                                        isApplied = true;
+                                        break;
+                                    }
+                                }
+                                if (isApplied == false)
+                                {
+                                    isPermissionDifferent = true;
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (isPermissionDifferent == true)
+                        {
+                            File.SetAccessControl(file.FullName, fileSecurity);
+
+                            //Save permission for rollback
+                            Common.BackupExecutionCommand.AddFilePermissionExecution(authorizationCurrentList, authorizationPrevList, file.FullName);
+                        }
+                        else
+                        {
+                            Common.LogInThread("Permission not different... Skipping");
+                        }
+                    }
+                }
+            }
+            Common.LogInThread("Permission Action Complete");
+        }
+
+        public void PermissionFolderRollback(PermissionSetFolderAction action)
+        {
+            Common.LogInThread("Reversing access control");
+            Common.LogInThread("Path - {0}", action.Path);
+            if (Directory.Exists(action.Path) == true)
+            {
+                DirectorySecurity directorySecurity = new DirectorySecurity();
+                
+                foreach (FilePermission previousPermission in action.PreviousPermissions)
+                {
+                    directorySecurity.AddAccessRule(new FileSystemAccessRule(previousPermission.AccountName, GetFileSystemRights(previousPermission.FileSystemRights), previousPermission.InheritanceFlags, previousPermission.PropagationFlags, previousPermission.AccessControlType));
+                }
+
+                Directory.SetAccessControl(action.Path, directorySecurity);
+                Common.LogInThread("Access Control Restored");
+            }
+            else
+            {
+                Common.LogInThread("Folder does not exist. Skipping...");
+            }
+        }
+
+        public void PermissionFileRollback(PermissionSetFileAction action)
+        {
+            Common.LogInThread("Reversing access control");
+            Common.LogInThread("Path - {0}", action.Path);
+            if (File.Exists(action.Path) == true)
+            {
+                FileSecurity fileSecurity = new FileSecurity();
+
+                foreach (FilePermission previousPermission in action.PreviousPermissions)
+                {
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(previousPermission.AccountName, GetFileSystemRights(previousPermission.FileSystemRights), previousPermission.InheritanceFlags, previousPermission.PropagationFlags, previousPermission.AccessControlType));
+                }
+
+                File.SetAccessControl(action.Path, fileSecurity);
+                Common.LogInThread("Access Control Restored");
+            }
+            else
+            {
+                Common.LogInThread("File does not exist. Skipping...");
+            }
+        }
+
+        public FileSystemRights GetFileSystemRights(int fileSystemRightsValue)
+        {
+            List<FileSystemRights> activeFiles = new List<FileSystemRights>();
+
+            if ((fileSystemRightsValue & (int)FileSystemRights.AppendData) == (int)FileSystemRights.AppendData)
+            {
+                activeFiles.Add(FileSystemRights.AppendData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ChangePermissions) == (int)FileSystemRights.ChangePermissions)
+            {
+                activeFiles.Add(FileSystemRights.ChangePermissions);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.CreateDirectories) == (int)FileSystemRights.CreateDirectories)
+            {
+                activeFiles.Add(FileSystemRights.AppendData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.CreateFiles) == (int)FileSystemRights.CreateFiles)
+            {
+                activeFiles.Add(FileSystemRights.WriteData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Delete) == (int)FileSystemRights.Delete)
+            {
+                activeFiles.Add(FileSystemRights.Delete);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.DeleteSubdirectoriesAndFiles) == (int)FileSystemRights.DeleteSubdirectoriesAndFiles)
+            {
+                activeFiles.Add(FileSystemRights.DeleteSubdirectoriesAndFiles);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ExecuteFile) == (int)FileSystemRights.ExecuteFile)
+            {
+                activeFiles.Add(FileSystemRights.ExecuteFile);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.FullControl) == (int)FileSystemRights.FullControl)
+            {
+                activeFiles.Add(FileSystemRights.FullControl);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ListDirectory) == (int)FileSystemRights.ListDirectory)
+            {
+                activeFiles.Add(FileSystemRights.ReadData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Modify) == (int)FileSystemRights.Modify)
+            {
+                activeFiles.Add(FileSystemRights.Modify);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Read) == (int)FileSystemRights.Read)
+            {
+                activeFiles.Add(FileSystemRights.Read);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ReadAndExecute) == (int)FileSystemRights.ReadAndExecute)
+            {
+                activeFiles.Add(FileSystemRights.ReadAndExecute);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ReadAttributes) == (int)FileSystemRights.ReadAttributes)
+            {
+                activeFiles.Add(FileSystemRights.ReadAttributes);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ReadData) == (int)FileSystemRights.ReadData)
+            {
+                activeFiles.Add(FileSystemRights.ReadData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ReadExtendedAttributes) == (int)FileSystemRights.ReadExtendedAttributes)
+            {
+                activeFiles.Add(FileSystemRights.ReadExtendedAttributes);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.ReadPermissions) == (int)FileSystemRights.ReadPermissions)
+            {
+                activeFiles.Add(FileSystemRights.ReadPermissions);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Synchronize) == (int)FileSystemRights.Synchronize)
+            {
+                activeFiles.Add(FileSystemRights.Synchronize);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.TakeOwnership) == (int)FileSystemRights.TakeOwnership)
+            {
+                activeFiles.Add(FileSystemRights.TakeOwnership);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Traverse) == (int)FileSystemRights.Traverse)
+            {
+                activeFiles.Add(FileSystemRights.ExecuteFile);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.Write) == (int)FileSystemRights.Write)
+            {
+                activeFiles.Add(FileSystemRights.Write);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.WriteAttributes) == (int)FileSystemRights.WriteAttributes)
+            {
+                activeFiles.Add(FileSystemRights.WriteAttributes);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.WriteData) == (int)FileSystemRights.WriteData)
+            {
+                activeFiles.Add(FileSystemRights.WriteData);
+            }
+            if ((fileSystemRightsValue & (int)FileSystemRights.WriteExtendedAttributes) == (int)FileSystemRights.WriteExtendedAttributes)
+            {
+                activeFiles.Add(FileSystemRights.WriteExtendedAttributes);
+            }
+            // Generic read
+            if ((fileSystemRightsValue & int.MinValue) == int.MinValue)
+            {
+                activeFiles.Add(FileSystemRights.Read);
+            }
+            // Generic write
+            if ((fileSystemRightsValue & 0x40000000) == 0x40000000)
+            {
+                activeFiles.Add(FileSystemRights.Write);
+            }
+            // Generic execute
+            if ((fileSystemRightsValue & 0x20000000) == 0x20000000)
+            {
+                activeFiles.Add(FileSystemRights.ExecuteFile);
+            }
+            // Generic all
+            if ((fileSystemRightsValue & 0x10000000) == 0x10000000)
+            {
+                activeFiles.Add(FileSystemRights.FullControl);
+            }
+
+            FileSystemRights returnRights = 0;
+            foreach (FileSystemRights rights in activeFiles)
+            {
+                returnRights = returnRights | rights;
+            }
+            return returnRights;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MideVia.Classes.Objects
+{
+    public interface IPatchPlugin
+    {
+        EndResult StartPlugin(string[] args);
+
+        EndResult StartRollback(string[] args);
+    }
+}

@@ -1,0 +1,11 @@
+namespace MideVia.Forms
+{
+    public enum ServiceKillDialogResult
+    {
+        None,
+        Skip,
+        Kill,
+        Retry,
+        Abort,
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceProcess;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using MideVia.Classes.Objects;
+
+namespace MideVia.Forms
+{
+	/// <summary>
+	/// Interaction logic for frmAddServiceDialog.xaml
+	/// </summary>
+	public partial class frmAddServiceDialog : Window
+	{
+		MainWindow parentWindow;
+		public frmAddServiceDialog(MainWindow parentWindow)
+		{
+			InitializeComponent();
+			ServiceController[] services = ServiceController.GetServices();
+			lsbServices.ItemsSource = services;
+			lsbServices.DisplayMemberPath = "DisplayName";
+			lsbServices.SelectedValuePath = "ServiceName";
+			lsbServices.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription("DisplayName", System.ComponentModel.ListSortDirection.Ascending));
+			this.parentWindow = parentWindow;
+		}
+
+		public string Service { get; set; }
+
+		private void btnAdd_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (object selectedItem in lsbServices.SelectedItems)
+			{
+				string service = ((ServiceController)selectedItem).ServiceName;
+				bool existsAlready = (from item in parentWindow.Patch.Services
+									  where parentWindow.Patch.Services.Contains(service)
+									  select item).Count() > 0;
+
+				if (!existsAlready)
+					parentWindow.Patch.Services.Add(service);
+			}
+			if (lsbServices.SelectedItems.Count > 0)
+				parentWindow.Bind();
+		}
+
+		private void lsbServices_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (lsbServices.SelectedItem != null)
+				txtService.Text = ((ServiceController)lsbServices.SelectedItem).ServiceName;
+		}
+
+		private void txtService_Populating(object sender, PopulatingEventArgs e)
+		{
+			List<string> dict = new List<string>();
+			dict.Add("listserv");
+			dict.Add("gfiasmlhost");
+			dict.Add("gfiscans");
+			dict.Add("msecavupdate");
+			dict.Add("gfiscanm");
+			dict.Add("msecmlhost");
+			dict.Add("gfimetrxsvc");
+			dict.Add("gfiasmsecatt");
+			dict.Add("csecmlhost");
+			dict.Add("gfipop2exch");
+			dict.Add("gfibackend");
+			dict.Add("gfimesattendant");
+			dict.Add("IISAdmin");
+			txtService.ItemsSource = dict;
+			txtService.PopulateComplete();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace Replica {
+    interface IDuplicatorMetadata {
+        IEnumerable<IPropertyDuplicator> PropertyDuplicators { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MideVia
+{
+    enum RunMode
+    {
+        buildPatch,
+        deployPatch
+    }
+}
