@@ -6,10 +6,7 @@ using System.Windows.Controls;
 using MideVia.Classes.Objects;
 using MideVia.Classes;
 using Microsoft.Win32;
-using MideVia.Classes.Objects.Exceptions;
-using MailEssentials.Logger.Classes;
 using System.Data.SqlServerCe;
-using Microsoft.Deployment.Compression.Cab;
 using System.IO;
 
 namespace MideVia.Forms

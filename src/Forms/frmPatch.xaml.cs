@@ -1,6 +1,5 @@
 using MideVia.Classes.Objects;
 using MideVia.Classes.Statics;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

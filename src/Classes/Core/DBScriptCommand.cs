@@ -1,7 +1,5 @@
 using MideVia.Classes.Objects;
 using MideVia.Classes.Statics;
-using Microsoft.Deployment.Compression.Cab;
-using Microsoft.Deployment.Compression;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -20,7 +20,7 @@ namespace MideVia.Classes.Core
             Common.LogInThread("File/Folder Action Started");
             Common.LogInThread("Source: {0}", file.Source);
             Common.LogInThread("NewName: {0}", file.NewName);
-            Common.LogInThread("Destinations: {0}", file.Destination);
+            Common.LogInThread("Destinations: {0}", string.Join(", ", file.Destinations));
             Common.LogInThread("Action: {0}", file.Action);
             Common.LogInThread("BitnessDependancy: {0}", file.BitnessDependancy);
             Common.LogInThread("FileVersion: {0}", file.FileVersion);

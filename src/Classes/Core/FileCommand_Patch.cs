@@ -1,4 +1,3 @@
-using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Data.OleDb;
 using System.Data.SqlClient;
@@ -297,7 +296,7 @@ namespace MideVia.Classes.Core
                 case MideVia.Classes.Objects.DatabaseType.MSSQLServer:
                     string connectionString2 = string.Format("Server={0};Database={1};User Id={2};Password={3};",
                         action.DatabaseScript.Server, action.DatabaseScript.Database, action.DatabaseScript.Username,
-                        action.DatabaseScript.Database);
+                        action.DatabaseScript.Password);
                     using (SqlConnection connection = new SqlConnection(connectionString2))
                     {
 

@@ -8,7 +8,7 @@ namespace MideVia.Classes.Core
     {
         public static void RunScript(DatabaseScript databaseScript)
         {
-            string connStr = string.Format("Server={0};Database={1};User Id={2};Password={3};", databaseScript.Server, databaseScript.Database, databaseScript.Username, databaseScript.Database);
+            string connStr = string.Format("Server={0};Database={1};User Id={2};Password={3};", databaseScript.Server, databaseScript.Database, databaseScript.Username, databaseScript.Password);
             using (SqlConnection conn = new SqlConnection(connStr))
             {
                 try

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using MideVia.Classes.Objects;
-using MailEssentials.Logger;
 using MideVia.Classes.Statics;
 
 namespace MideVia.Classes.Core

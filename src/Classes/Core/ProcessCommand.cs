@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using MideVia.Classes.Objects;
-using MailEssentials.Logger;
 using MideVia.Classes.Statics;
 
 namespace MideVia.Classes.Core

@@ -4,15 +4,7 @@ using MideVia.Classes.Objects;
 
 namespace MideVia.Classes.Objects
 {
-    public enum DatabaseType
-    {
-        MSAccess,
-        MSSQLServer,
-        Firebird,
-        MSSQLServerCE
-    }
-
-    public class DatabaseScript
+    public class DatabaseScript : Task
     {
         public DatabaseType DatabaseType { get; set; }
         public string DatabasePath { get; set; }
@@ -22,7 +14,6 @@ namespace MideVia.Classes.Objects
         public string Password { get; set; }
         public string Script { get; set; }
         public string RollbackScript { get; set; }
-        public Bitness BitnessDependancy { get; set; }
 
         public DatabaseScript Duplicate()
         {

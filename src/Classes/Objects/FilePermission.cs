@@ -4,7 +4,6 @@ namespace MideVia.Classes.Objects
     using System.Linq;
     using System.Text;
     using System.Xml.Serialization;
-    using Microsoft.WindowsAPICodePack.Shell;
     using System.Security.AccessControl;
     using System.Security.Principal;
 
@@ -25,7 +24,7 @@ namespace MideVia.Classes.Objects
                 StringBuilder sb = new StringBuilder();
                 sb.Append("Permission action: ");
                 sb.AppendFormat("File/Folder to be changed is {0}. ", this.FileNameOrPath);
-                if (this.FileType == PermissionFileType.All)
+                if (this.FileType == PermissionFileType.FileName)
                 {
                     sb.Append("Change every matching file/folder. ");
                 }
@@ -43,7 +42,7 @@ namespace MideVia.Classes.Objects
                 }
 
                 sb.AppendFormat("The rights to be {0} are {1}. ", strAccessControl, (System.Security.AccessControl.FileSystemRights)this.FileSystemRights);
-                if (base.BitnessDependancy != Bitness.None)
+                if (base.BitnessDependancy != Bitness.Any)
                 {
                     sb.AppendFormat("Bitness should be {0}. ", base.BitnessDependancy);
                 }

@@ -1,0 +1,7 @@
+namespace MideVia.Classes.Objects
+{
+    public class AddedNewFileAction
+    {
+        public string FilePath { get; set; }
+    }
+}

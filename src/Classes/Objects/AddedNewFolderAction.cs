@@ -1,0 +1,7 @@
+namespace MideVia.Classes.Objects
+{
+    public class AddedNewFolderAction
+    {
+        public string NewFolderName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MideVia.Classes.Objects
+{
+    public class DatabaseChangeAction
+    {
+        public DatabaseScript DatabaseScript { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MideVia.Classes.Objects
+{
+    public class ProcessAction
+    {
+        public ProcessCall ProcessCall { get; set; }
+    }
+}
