@@ -1,0 +1,139 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using MideVia.Classes.Objects;
+using MideVia.Classes.Statics;
+using Xunit;
+
+namespace MideVia.Tests
+{
+    public class FileTaskTests
+    {
+        private static PatchFile Task(PathFileAction action, string source, params string[] destinations)
+        {
+            PatchFile file = new PatchFile { Action = action, Source = source };
+            file.Destinations.AddRange(destinations);
+            return file;
+        }
+
+        [Fact]
+        public void FileTasksAreAppliedAndRolledBack()
+        {
+            using (ProductFolder product = new ProductFolder())
+            {
+                product.Write(product.Root, Path.Combine("app", "a.txt"), "old a");
+                product.Write(product.Root, Path.Combine("app", "x.dll"), "old x app");
+                product.Write(product.Root, Path.Combine("lib", "deep", "x.dll"), "old x lib");
+                product.Write(product.Root, "ren.txt", "ren");
+                product.Write(product.Root, "del.txt", "del");
+
+                Common.Patch.Tasks = new Task[]
+                {
+                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "a.txt", "new a"), Path.Combine("app", "a.txt")),
+                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "n.txt", "new n"), Path.Combine("app", "n.txt")),
+                    Task(PathFileAction.FileUpdateOnly, product.Write(product.Sources, "u.txt", "new u"), Path.Combine("app", "u.txt")),
+                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "x.dll", "new x"), "*\\x.dll"),
+                    new PatchFile { Action = PathFileAction.FileRename, Source = "ren.txt", NewName = "renamed.txt", Destinations = { "ren.txt" } },
+                    Task(PathFileAction.FileDelete, "del.txt", "del.txt"),
+                    new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = product.Write(product.Sources, "c.dll", "common"), IsCommonDLL = true },
+                }.ToList();
+
+                foreach (PatchFile file in Common.Patch.Tasks)
+                {
+                    Common.FileCore.FilePatch(file);
+                }
+
+                Assert.Equal("new a", product.Read(Path.Combine("app", "a.txt")));
+                Assert.Equal("new n", product.Read(Path.Combine("app", "n.txt")));
+                Assert.Null(product.Read(Path.Combine("app", "u.txt")));
+                Assert.Equal("new x", product.Read(Path.Combine("app", "x.dll")));
+                Assert.Equal("new x", product.Read(Path.Combine("lib", "deep", "x.dll")));
+                Assert.Null(product.Read("ren.txt"));
+                Assert.Equal("ren", product.Read("renamed.txt"));
+                Assert.Null(product.Read("del.txt"));
+                Assert.Equal("common", File.ReadAllText(Path.Combine(Common.CommonFolder, "c.dll")));
+
+                product.Rollback();
+
+                Assert.Equal("old a", product.Read(Path.Combine("app", "a.txt")));
+                Assert.Null(product.Read(Path.Combine("app", "n.txt")));
+                Assert.Equal("old x app", product.Read(Path.Combine("app", "x.dll")));
+                Assert.Equal("old x lib", product.Read(Path.Combine("lib", "deep", "x.dll")));
+                Assert.Equal("ren", product.Read("ren.txt"));
+                Assert.Null(product.Read("renamed.txt"));
+                Assert.Equal("del", product.Read("del.txt"));
+                Assert.False(File.Exists(Path.Combine(Common.CommonFolder, "c.dll")));
+            }
+        }
+
+        [Fact]
+        public void FolderTasksAreAppliedAndRolledBack()
+        {
+            using (ProductFolder product = new ProductFolder())
+            {
+                product.Write(product.Root, Path.Combine("old", "f.txt"), "f");
+                product.Write(product.Root, Path.Combine("gone", "sub", "g.txt"), "g");
+                product.Write(product.Root, Path.Combine("logs", "a.log"), "a");
+                product.Write(product.Root, Path.Combine("logs", "keep.log"), "keep");
+                product.Write(product.Root, Path.Combine("logs", "sub", "b.log"), "b");
+                product.Write(product.Root, Path.Combine("cache", "t1", "x"), "x");
+                product.Write(product.Root, Path.Combine("cache", "t2", "y"), "y");
+                product.Write(product.Root, Path.Combine("cache", "keep", "z"), "z");
+
+                Common.Patch.Tasks = new Task[]
+                {
+                    Task(PathFileAction.FolderCreate, "newdir", "newdir"),
+                    new PatchFile { Action = PathFileAction.FolderRename, Source = "old", NewName = "renamed", Destinations = { "old" } },
+                    Task(PathFileAction.FolderDelete, "gone", "gone"),
+                    new PatchFile { Action = PathFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs" } },
+                    new PatchFile { Action = PathFileAction.FoldersInFolderDelete, Source = "t*", DeleteFilter = "t*", ExceptionFilter = "keep", Destinations = { "cache" } },
+                }.ToList();
+
+                foreach (PatchFile file in Common.Patch.Tasks)
+                {
+                    Common.FileCore.FilePatch(file);
+                }
+
+                Assert.True(Directory.Exists(Path.Combine(product.Root, "newdir")));
+                Assert.Equal("f", product.Read(Path.Combine("renamed", "f.txt")));
+                Assert.False(Directory.Exists(Path.Combine(product.Root, "old")));
+                Assert.False(Directory.Exists(Path.Combine(product.Root, "gone")));
+                Assert.Equal(new[] { "keep.log" }, Directory.GetFiles(Path.Combine(product.Root, "logs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName));
+                Assert.Equal(new[] { "keep" }, Directory.GetDirectories(Path.Combine(product.Root, "cache")).Select(Path.GetFileName));
+
+                product.Rollback();
+
+                Assert.False(Directory.Exists(Path.Combine(product.Root, "newdir")));
+                Assert.Equal("f", product.Read(Path.Combine("old", "f.txt")));
+                Assert.False(Directory.Exists(Path.Combine(product.Root, "renamed")));
+                Assert.Equal("g", product.Read(Path.Combine("gone", "sub", "g.txt")));
+                Assert.Equal("a", product.Read(Path.Combine("logs", "a.log")));
+                Assert.Equal("b", product.Read(Path.Combine("logs", "sub", "b.log")));
+                Assert.Equal("x", product.Read(Path.Combine("cache", "t1", "x")));
+                Assert.Equal("y", product.Read(Path.Combine("cache", "t2", "y")));
+            }
+        }
+
+        [Fact]
+        public void VersionMismatchSkipsTheFile()
+        {
+            using (ProductFolder product = new ProductFolder())
+            {
+                string installed = typeof(FactAttribute).Assembly.Location;
+                string destination = Path.Combine(product.Root, "lib.dll");
+                File.Copy(installed, destination);
+                string source = product.Write(product.Sources, "lib.dll", "patched");
+                string fileVersion = FileVersionInfo.GetVersionInfo(installed).FileVersion;
+
+                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = "0.0.0.1", Destinations = { "lib.dll" } });
+                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, AssemblyVersion = "0.0.0.1", Destinations = { "lib.dll" } });
+                Assert.NotEqual("patched", File.ReadAllText(destination));
+                Assert.Equal(2, Common.GetLogsInThread().Count(log => log.Contains("does not match expected version")));
+                Assert.Empty(Common.PatchExecutions);
+
+                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = fileVersion, Destinations = { "lib.dll" } });
+                Assert.Equal("patched", File.ReadAllText(destination));
+            }
+        }
+    }
+}
