@@ -73,6 +73,7 @@ namespace MideVia.Tests
             {
                 product.Write(product.Root, Path.Combine("old", "f.txt"), "f");
                 product.Write(product.Root, Path.Combine("gone", "sub", "g.txt"), "g");
+                product.Write(product.Root, Path.Combine("other", "gone", "h.txt"), "h");
                 product.Write(product.Root, Path.Combine("logs", "a.log"), "a");
                 product.Write(product.Root, Path.Combine("logs", "keep.log"), "keep");
                 product.Write(product.Root, Path.Combine("logs", "sub", "b.log"), "b");
@@ -84,7 +85,7 @@ namespace MideVia.Tests
                 {
                     Task(PathFileAction.FolderCreate, "newdir", "newdir"),
                     new PatchFile { Action = PathFileAction.FolderRename, Source = "old", NewName = "renamed", Destinations = { "old" } },
-                    Task(PathFileAction.FolderDelete, "gone", "gone"),
+                    Task(PathFileAction.FolderDelete, "gone", "*\\gone"),
                     new PatchFile { Action = PathFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs" } },
                     new PatchFile { Action = PathFileAction.FoldersInFolderDelete, Source = "t*", DeleteFilter = "t*", ExceptionFilter = "keep", Destinations = { "cache" } },
                 }.ToList();
@@ -98,6 +99,7 @@ namespace MideVia.Tests
                 Assert.Equal("f", product.Read(Path.Combine("renamed", "f.txt")));
                 Assert.False(Directory.Exists(Path.Combine(product.Root, "old")));
                 Assert.False(Directory.Exists(Path.Combine(product.Root, "gone")));
+                Assert.False(Directory.Exists(Path.Combine(product.Root, "other", "gone")));
                 Assert.Equal(new[] { "keep.log" }, Directory.GetFiles(Path.Combine(product.Root, "logs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName));
                 Assert.Equal(new[] { "keep" }, Directory.GetDirectories(Path.Combine(product.Root, "cache")).Select(Path.GetFileName));
 
@@ -107,6 +109,7 @@ namespace MideVia.Tests
                 Assert.Equal("f", product.Read(Path.Combine("old", "f.txt")));
                 Assert.False(Directory.Exists(Path.Combine(product.Root, "renamed")));
                 Assert.Equal("g", product.Read(Path.Combine("gone", "sub", "g.txt")));
+                Assert.Equal("h", product.Read(Path.Combine("other", "gone", "h.txt")));
                 Assert.Equal("a", product.Read(Path.Combine("logs", "a.log")));
                 Assert.Equal("b", product.Read(Path.Combine("logs", "sub", "b.log")));
                 Assert.Equal("x", product.Read(Path.Combine("cache", "t1", "x")));

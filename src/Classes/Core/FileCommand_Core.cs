@@ -587,7 +587,7 @@ namespace MideVia.Classes.Core
             var fileOrFolderName = string.Empty;
             if (isDirectory)
             {
-                fileOrFolderName = Path.GetDirectoryName(fullFilePath);
+                fileOrFolderName = Path.GetFileName(fullFilePath);
             }
             else
             {
