@@ -29,7 +29,6 @@ namespace MideVia.Tests
             Common.Patch = new Patch { IsEnabledRollback = true };
             Common.PatchFolderPath = Path.Combine(Common.ParentPatchFolder, string.Format("PatchBackup-{0}", Common.Patch.ID));
             Common.CommonFolder = Path.Combine(top, "common");
-            Common.IsSilentRun = true;
             Directory.CreateDirectory(Common.PatchFolderPath);
             Common.PatchExecutions.Clear();
             Common.ClearLogsInThread();
@@ -101,7 +100,6 @@ namespace MideVia.Tests
 
         public void Dispose()
         {
-            Common.IsSilentRun = false;
             if (Directory.Exists(top))
             {
                 Directory.Delete(top, true);
