@@ -20,11 +20,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (!IsFolderPicker)
-            {
-                throw new NotSupportedException("This stand-in only picks folders.");
-            }
-
             folderBrowserDialog.Description = Title;
             return folderBrowserDialog.ShowDialog() == DialogResult.OK ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }

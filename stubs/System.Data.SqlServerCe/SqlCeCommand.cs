@@ -17,11 +17,6 @@ namespace System.Data.SqlServerCe
 
         public int ExecuteNonQuery()
         {
-            if (!connection.IsOpen)
-            {
-                throw new InvalidOperationException("ExecuteNonQuery requires an open connection.");
-            }
-
             File.AppendAllText(connection.DataSource, CommandText + Environment.NewLine);
             return 1;
         }

@@ -19,21 +19,16 @@ namespace System.Data.SqlServerCe
 
         internal string DataSource { get; private set; }
 
-        internal bool IsOpen { get; private set; }
-
         public void Open()
         {
             if (string.IsNullOrEmpty(DataSource) || !File.Exists(DataSource))
             {
                 throw new FileNotFoundException(string.Format("The database file cannot be found. Check the path to the database. [ Data Source = {0} ]", DataSource), DataSource);
             }
-
-            IsOpen = true;
         }
 
         public void Close()
         {
-            IsOpen = false;
         }
 
         public SqlCeCommand CreateCommand()

@@ -24,7 +24,7 @@ namespace System.Windows.Controls
         {
             if (Populating != null && IsKeyboardFocusWithin)
             {
-                Populating(this, new PopulatingEventArgs(Text));
+                Populating(this, new PopulatingEventArgs());
             }
         }
     }

@@ -1,14 +1,8 @@
 // Stand-in for the WPF Toolkit's PopulatingEventArgs (System.Windows.Controls.Input.Toolkit):
-// the text that AutoCompleteBox asks suggestions for.
+// what AutoCompleteBox's Populating event hands its handlers.
 namespace System.Windows.Controls
 {
     public class PopulatingEventArgs : RoutedEventArgs
     {
-        public PopulatingEventArgs(string parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public string Parameter { get; private set; }
     }
 }

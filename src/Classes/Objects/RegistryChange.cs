@@ -1,9 +1,7 @@
-using System.Xml.Serialization;
 using Microsoft.Win32;
 
 namespace MideVia.Classes.Objects
 {
-    [XmlInclude(typeof(string[]))]
     public class RegistryChange : Task
     {
         public RegistryAction Action { get; set; }
