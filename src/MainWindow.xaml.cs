@@ -122,6 +122,12 @@ namespace MideVia
             Bind();
         }
 
+        private void btnRemoveService_Click(object sender, RoutedEventArgs e)
+        {
+            Patch.Services.Remove(lstServices.SelectedItem as string);
+            Bind();
+        }
+
         private void btnServices_Click(object sender, RoutedEventArgs e)
         {
             new frmAddServiceDialog(this) { Owner = this }.ShowDialog();

@@ -37,11 +37,11 @@ namespace MideVia.Forms
             txtParameters.Text = process.Paramaters;
             txtRollbackParameters.Text = process.RollbackParamaters;
             chkWaitForTermination.IsChecked = process.IsWaitForProcessTermination;
-            chkIsFileInInstallation.IsChecked = process.IsFileInInstallation;
             chkIsRollbackFileInInstallation.IsChecked = process.IsRollbackFileInInstallation;
             cmbBitness.SelectedValue = ((int)process.BitnessDependancy).ToString();
             cmbType.SelectedValue = ((int)process.Type).ToString();
             cmbType_SelectionChanged(null, null);
+            chkIsFileInInstallation.IsChecked = process.IsFileInInstallation;
 
             ProcessCall = process;
         }

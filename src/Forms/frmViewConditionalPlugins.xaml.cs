@@ -59,7 +59,7 @@ namespace MideVia.Forms
                 var result = dlg.ShowDialog();
                 if (result != null && result.Value)
                 {
-                    plugin = dlg.ConditionalPlugin;
+                    ConditionalPlugins[ConditionalPlugins.IndexOf(plugin)] = dlg.ConditionalPlugin;
                 }
                 Bind();
             }

@@ -402,7 +402,7 @@ namespace MideVia.Classes.Core
                 fullPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, action.ProcessCall.RollbackFilePath);
             }
 
-            if (!File.Exists(fullPath))
+            if (action.ProcessCall.Type != ProcessCallType.CommandPrompt && !File.Exists(fullPath))
             {
                 throw new Exception(fullPath + " doesn't exist.  Either file doesn't exist or the given path is invalid");
             }

@@ -38,7 +38,7 @@ namespace MideVia.Classes.Core
                 Common.LogInThread("Will execute relative to (current dir): {0}", AppDomain.CurrentDomain.BaseDirectory);
                 fileExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, processCall.FilePath);
             }
-            if (File.Exists(fileExePath) == false)
+            if (processCall.Type != ProcessCallType.CommandPrompt && File.Exists(fileExePath) == false)
             {
                 throw new Exception(fileExePath + " doesn't exist. Either file doesn't exist or the given path is invalid");
             }
