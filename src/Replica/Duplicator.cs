@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
@@ -19,28 +20,47 @@ namespace Replica
         /// <returns>A copy that shares no object with the source.</returns>
         public object Copy(object source)
         {
+            return Copy(source, new List<KeyValuePair<object, object>>());
+        }
+
+        private object Copy(object source, List<KeyValuePair<object, object>> copies)
+        {
             if (source == null || source is string || source.GetType().IsValueType)
             {
                 return source;
+            }
+
+            // An object met again (such as a child's reference back to its parent) gets its one copy
+            KeyValuePair<object, object> copied = copies.FirstOrDefault(pair => ReferenceEquals(pair.Key, source));
+            if (copied.Key != null)
+            {
+                return copied.Value;
             }
 
             Type type = source.GetType();
             if (source is Array)
             {
                 Array array = (Array)((Array)source).Clone();
+                copies.Add(new KeyValuePair<object, object>(source, array));
+                int[] index = new int[array.Rank];
                 for (int i = 0; i < array.Length; i++)
                 {
-                    array.SetValue(Copy(array.GetValue(i)), i);
+                    for (int dimension = array.Rank - 1, rest = i; dimension >= 0; rest /= array.GetLength(dimension), dimension--)
+                    {
+                        index[dimension] = array.GetLowerBound(dimension) + rest % array.GetLength(dimension);
+                    }
+                    array.SetValue(Copy(array.GetValue(index), copies), index);
                 }
                 return array;
             }
 
             object target = Activator.CreateInstance(type);
+            copies.Add(new KeyValuePair<object, object>(source, target));
             if (source is IList)
             {
                 foreach (object item in (IList)source)
                 {
-                    ((IList)target).Add(Copy(item));
+                    ((IList)target).Add(Copy(item, copies));
                 }
                 return target;
             }
@@ -48,7 +68,7 @@ namespace Replica
             foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(property => property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0 && !property.IsDefined(typeof(XmlIgnoreAttribute), true)))
             {
-                property.SetValue(target, Copy(property.GetValue(source, null)), null);
+                property.SetValue(target, Copy(property.GetValue(source, null), copies), null);
             }
             return target;
         }

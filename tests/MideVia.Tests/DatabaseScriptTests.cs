@@ -34,8 +34,8 @@ namespace MideVia.Tests
                 {
                     DatabaseType = DatabaseType.Firebird,
                     DatabasePath = Path.Combine("data", "app.fdb"),
-                    Script = "CREATE TABLE PATCHED (ID INTEGER)",
-                    RollbackScript = "DROP TABLE PATCHED",
+                    Script = "-- the patch's table" + System.Environment.NewLine + "CREATE TABLE PATCHED (ID INTEGER)",
+                    RollbackScript = "-- and its removal\r\nDROP TABLE PATCHED",
                 });
                 Assert.Equal(1, CountTables(connectionString));
 

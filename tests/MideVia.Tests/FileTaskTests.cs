@@ -1,6 +1,9 @@
+using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using Microsoft.CSharp;
 using MideVia.Classes.Objects;
 using MideVia.Classes.Statics;
 using Xunit;
@@ -77,17 +80,21 @@ namespace MideVia.Tests
                 product.Write(product.Root, Path.Combine("logs", "a.log"), "a");
                 product.Write(product.Root, Path.Combine("logs", "keep.log"), "keep");
                 product.Write(product.Root, Path.Combine("logs", "sub", "b.log"), "b");
+                product.Write(product.Root, Path.Combine("logs2", "c.log"), "c");
                 product.Write(product.Root, Path.Combine("cache", "t1", "x"), "x");
                 product.Write(product.Root, Path.Combine("cache", "t2", "y"), "y");
                 product.Write(product.Root, Path.Combine("cache", "keep", "z"), "z");
+                product.Write(Common.CommonFolder, Path.Combine("plug", "p.txt"), "p");
+                product.Write(Common.CommonFolder, "other.txt", "o");
 
                 Common.Patch.Tasks = new Task[]
                 {
                     Task(PathFileAction.FolderCreate, "newdir", "newdir"),
                     new PatchFile { Action = PathFileAction.FolderRename, Source = "old", NewName = "renamed", Destinations = { "old" } },
                     Task(PathFileAction.FolderDelete, "gone", "*\\gone"),
-                    new PatchFile { Action = PathFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs" } },
+                    new PatchFile { Action = PathFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs", "logs2" } },
                     new PatchFile { Action = PathFileAction.FoldersInFolderDelete, Source = "t*", DeleteFilter = "t*", ExceptionFilter = "keep", Destinations = { "cache" } },
+                    new PatchFile { Action = PathFileAction.FolderDelete, Source = "plug", IsCommonDLL = true },
                 }.ToList();
 
                 foreach (PatchFile file in Common.Patch.Tasks)
@@ -101,7 +108,10 @@ namespace MideVia.Tests
                 Assert.False(Directory.Exists(Path.Combine(product.Root, "gone")));
                 Assert.False(Directory.Exists(Path.Combine(product.Root, "other", "gone")));
                 Assert.Equal(new[] { "keep.log" }, Directory.GetFiles(Path.Combine(product.Root, "logs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName));
+                Assert.Null(product.Read(Path.Combine("logs2", "c.log")));
                 Assert.Equal(new[] { "keep" }, Directory.GetDirectories(Path.Combine(product.Root, "cache")).Select(Path.GetFileName));
+                Assert.False(Directory.Exists(Path.Combine(Common.CommonFolder, "plug")));
+                Assert.True(File.Exists(Path.Combine(Common.CommonFolder, "other.txt")));
 
                 product.Rollback();
 
@@ -114,6 +124,8 @@ namespace MideVia.Tests
                 Assert.Equal("b", product.Read(Path.Combine("logs", "sub", "b.log")));
                 Assert.Equal("x", product.Read(Path.Combine("cache", "t1", "x")));
                 Assert.Equal("y", product.Read(Path.Combine("cache", "t2", "y")));
+                Assert.Equal("c", product.Read(Path.Combine("logs2", "c.log")));
+                Assert.Equal("p", File.ReadAllText(Path.Combine(Common.CommonFolder, "plug", "p.txt")));
             }
         }
 
@@ -136,6 +148,18 @@ namespace MideVia.Tests
 
                 Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = fileVersion, Destinations = { "lib.dll" } });
                 Assert.Equal("patched", File.ReadAllText(destination));
+
+                // A file version with text after the numbers, as Windows' own binaries have
+                string described = Path.Combine(product.Root, "described.dll");
+                new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = described }, "[assembly: System.Reflection.AssemblyFileVersion(\"11111.2.3.4\")]");
+                byte[] bytes = File.ReadAllBytes(described);
+                byte[] numbers = Encoding.Unicode.GetBytes("11111.2.3.4");
+                int at = Enumerable.Range(0, bytes.Length - numbers.Length).First(i => bytes.Skip(i).Take(numbers.Length).SequenceEqual(numbers));
+                Encoding.Unicode.GetBytes("1.2.3.4 (r)").CopyTo(bytes, at);
+                File.WriteAllBytes(described, bytes);
+
+                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = "1.2.3.4", Destinations = { "described.dll" } });
+                Assert.Equal("patched", File.ReadAllText(described));
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -93,6 +94,24 @@ namespace MideVia.Tests
             Assert.Equal("2.0", clone.BuildRestriction.HigherVersion);
             Assert.Equal("[ROOT]", clone.Files[0].ConditionalPlugins[0].Paramaters);
             Assert.Equal("1", clone.RegistryChanges[0].ValueData);
+        }
+
+        public class Node
+        {
+            public Node Parent { get; set; }
+            public List<Node> Children { get; set; } = new List<Node>();
+        }
+
+        [Fact]
+        public void CopyKeepsABackReference()
+        {
+            Node parent = new Node();
+            parent.Children.Add(new Node { Parent = parent });
+
+            Node copy = (Node)new Replica.Duplicator().Copy(parent);
+
+            Assert.NotSame(parent, copy);
+            Assert.Same(copy, copy.Children.Single().Parent);
         }
     }
 }

@@ -74,10 +74,10 @@ namespace MideVia.Classes.Core
 
                         }
 
-                        Common.LogInThread("File Action Complete");
-                        return;
                     }
-                    break;
+
+                    Common.LogInThread("File Action Complete");
+                    return;
                 case PathFileAction.FoldersInFolderDelete:
                     foreach (var destination in file.Destinations)
                     {
@@ -139,7 +139,7 @@ namespace MideVia.Classes.Core
             {
                 var dirInfo = new DirectoryInfo(file.Source);
                 sourcePath = dirInfo.FullName;
-                sourceItemName = Path.GetDirectoryName(dirInfo.FullName);
+                sourceItemName = Path.GetFileName(dirInfo.FullName);
             }
 
             Common.LogInThread("Processing {0}", sourceItemName);
@@ -152,7 +152,7 @@ namespace MideVia.Classes.Core
                     var thisFileFolderName = Path.Combine(Common.CommonFolder, Path.GetFileName(file.Source));
 
                     // Version present in system does not match the expected one, skip
-                    if (!FilePatchVersionCheck(thisFileFolderName, file.FileVersion, file.AssemblyVersion))
+                    if (File.Exists(thisFileFolderName) && !FilePatchVersionCheck(thisFileFolderName, file.FileVersion, file.AssemblyVersion))
                     {
                         return;
                     }
@@ -176,7 +176,7 @@ namespace MideVia.Classes.Core
                 }
                 else
                 {
-                    var containingFolder = Path.Combine(Common.CommonFolder, Path.GetDirectoryName(file.Source));
+                    var containingFolder = Path.Combine(Common.CommonFolder, file.FileFolderName);
 
                     switch (file.Action)
                     {
@@ -236,7 +236,7 @@ namespace MideVia.Classes.Core
                                             // Version present in system does not match the expected one, skip
                                             if (!FilePatchVersionCheck(item.FullName, file.FileVersion, file.AssemblyVersion))
                                             {
-                                                return;
+                                                continue;
                                             }
 
                                             Common.FilePatch.FilePatchAddFile(sourcePath, item.FullName, file.Action == PathFileAction.FileCreateOrUpdate);
@@ -247,7 +247,7 @@ namespace MideVia.Classes.Core
                                         if (itemsInDir.Count() == 0)
                                         {
                                             Common.LogInThread("Destination file does not exist. Skipping...");
-                                            return;
+                                            break;
                                         }
 
                                     }
@@ -284,7 +284,7 @@ namespace MideVia.Classes.Core
                                         if (filesToPatch.Count() == 0)
                                         {
                                             Common.LogInThread("Destination PDB binary file does not exist. Skipping...");
-                                            return;
+                                            break;
                                         }
                                     }
 
@@ -306,7 +306,7 @@ namespace MideVia.Classes.Core
                                             // Version present in system does not match the expected one, skip
                                             if (!FilePatchVersionCheck(item.FullName, file.FileVersion, file.AssemblyVersion))
                                             {
-                                                return;
+                                                continue;
                                             }
 
                                             Common.FilePatch.FilePatchRenameFile(item.FullName, file.NewName);
@@ -317,7 +317,7 @@ namespace MideVia.Classes.Core
                                         if (itemsInDir.Count() == 0)
                                         {
                                             Common.LogInThread("Destination file does not exist. Skipping...");
-                                            return;
+                                            break;
                                         }
                                         break;
                                     }
@@ -338,7 +338,7 @@ namespace MideVia.Classes.Core
                                             // Version present in system does not match the expected one, skip
                                             if (!FilePatchVersionCheck(item.FullName, file.FileVersion, file.AssemblyVersion))
                                             {
-                                                return;
+                                                continue;
                                             }
 
                                             Common.FilePatch.FilePatchDeleteFile(item.FullName);
@@ -349,7 +349,7 @@ namespace MideVia.Classes.Core
                                         if (itemsInDir.Count() == 0)
                                         {
                                             Common.LogInThread("Destination file does not exist. Skipping...");
-                                            return;
+                                            break;
                                         }
                                         break;
                                     }
@@ -371,7 +371,7 @@ namespace MideVia.Classes.Core
                             }
 
                             // Version present in system does not match the expected one, skip this destination
-                            if (!FilePatchVersionCheck(fullPath, file.FileVersion, file.AssemblyVersion))
+                            if (File.Exists(fullPath) && !FilePatchVersionCheck(fullPath, file.FileVersion, file.AssemblyVersion))
                             {
                                 continue;
                             }
@@ -458,7 +458,7 @@ namespace MideVia.Classes.Core
                                         if (itemsInDir.Count() == 0)
                                         {
                                             Common.LogInThread("Destination folder does not exist. Skipping...");
-                                            return;
+                                            break;
                                         }
 
                                         break;
@@ -518,7 +518,7 @@ namespace MideVia.Classes.Core
                     return false;
                 }
 
-                var currentTargetFileVersionInfoVersion = new Version(currentTargetFileVersionInfo.FileVersion);
+                var currentTargetFileVersionInfoVersion = new Version(currentTargetFileVersionInfo.FileVersion.Split(' ')[0]);
                 var expectedVersionVersion = new Version(expectedFileVersion);
 
                 if (currentTargetFileVersionInfoVersion!= expectedVersionVersion)

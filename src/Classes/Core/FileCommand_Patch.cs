@@ -306,7 +306,7 @@ namespace MideVia.Classes.Core
 
                             using (SqlCommand command = connection.CreateCommand())
                             {
-                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", " ");
+                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", "\n");
                                 command.ExecuteNonQuery();
                             }
                         }
@@ -338,7 +338,7 @@ namespace MideVia.Classes.Core
 
                             using (FbCommand command = connection.CreateCommand())
                             {
-                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", " ");
+                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", "\n");
                                 command.ExecuteNonQuery();
                             }
                         }
@@ -362,7 +362,7 @@ namespace MideVia.Classes.Core
 
                             using (var command = connection.CreateCommand())
                             {
-                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", " ");
+                                command.CommandText = action.DatabaseScript.RollbackScript.Replace("\r\n", "\n");
                                 command.ExecuteNonQuery();
                             }
                         }
@@ -445,6 +445,7 @@ namespace MideVia.Classes.Core
                     Common.LogInThread("Waiting for process termination");
                     process.WaitForExit();
                 }
+                process.Dispose();
             }
             else if (action.ProcessCall.Type == ProcessCallType.Plugin)
             {

@@ -23,7 +23,7 @@ namespace MideVia.Classes.Core
                     conn.Open();
                     using (FbCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = databaseScript.Script.Replace(Environment.NewLine, " ");
+                        cmd.CommandText = databaseScript.Script.Replace(Environment.NewLine, "\n");
                         cmd.ExecuteNonQuery();
                     }
                 }

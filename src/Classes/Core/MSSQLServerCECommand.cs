@@ -16,7 +16,7 @@ namespace MideVia.Classes.Core
                     conn.Open();
                     using (SqlCeCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = databaseScript.Script.Replace(Environment.NewLine, " ");
+                        cmd.CommandText = databaseScript.Script.Replace(Environment.NewLine, "\n");
                         cmd.ExecuteNonQuery();
                     }
                 }

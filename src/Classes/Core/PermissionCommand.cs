@@ -40,7 +40,7 @@ namespace MideVia.Classes.Core
                 if(isDir == true)
                 {
                     DirectorySecurity fileSecurity = Directory.GetAccessControl(fileOrDirPath);
-                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                     var authorizationPrevList = new List<FilePermission>();
                     foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
@@ -64,7 +64,7 @@ namespace MideVia.Classes.Core
                         PropagationFlags.None,
                         permission.AccessControlType));
 
-                    var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                     var authorizationCurrentList = new List<FilePermission>();
                     foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                     {
@@ -125,7 +125,7 @@ namespace MideVia.Classes.Core
                 else
                 {
                     FileSecurity fileSecurity = File.GetAccessControl(fileOrDirPath);
-                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                     var prevAccessRuleCollection = new List<FilePermission>();
                     foreach (FileSystemAccessRule fileSystemAccessRule in authorizationRuleCollection)
@@ -142,7 +142,7 @@ namespace MideVia.Classes.Core
 
                     fileSecurity.AddAccessRule(new FileSystemAccessRule(permission.AccountName, (FileSystemRights)permission.FileSystemRights, permission.AccessControlType));
 
-                    var newAccessRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                    var newAccessRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                     var currentPermissionList = new List<FilePermission>();
                     foreach (FileSystemAccessRule fileSystemAccessRule in newAccessRuleCollection)
                     {
@@ -220,7 +220,7 @@ namespace MideVia.Classes.Core
                     if (isDir == true)
                     {
                         DirectorySecurity fileSecurity = Directory.GetAccessControl(file.FullName);
-                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                         var authorizationPrevList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
@@ -244,7 +244,7 @@ namespace MideVia.Classes.Core
                             PropagationFlags.None,
                             permission.AccessControlType));
 
-                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                         var authorizationCurrentList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                         {
@@ -295,7 +295,7 @@ namespace MideVia.Classes.Core
                     else
                     {
                         FileSecurity fileSecurity = File.GetAccessControl(file.FullName);
-                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                         // Record all the access rules
                         var authorizationPrevList = new List<FilePermission>();
@@ -315,7 +315,7 @@ namespace MideVia.Classes.Core
 
                         fileSecurity.AddAccessRule(new FileSystemAccessRule(permission.AccountName, (FileSystemRights)permission.FileSystemRights, permission.AccessControlType));
 
-                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount));
+                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                         var authorizationCurrentList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                         {

@@ -80,6 +80,7 @@ namespace MideVia.Classes.Core
                     Common.LogInThread("Waiting for process termination");
                     newProcess.WaitForExit();
                 }
+                newProcess.Dispose();
             }
             else if (processCall.Type == ProcessCallType.Plugin)
             {
@@ -116,6 +117,8 @@ namespace MideVia.Classes.Core
         // C# implementation of CommandLineToArgs
         public static String[] CommandLineToArgs(String commandLine)
         {
+            if (String.IsNullOrEmpty(commandLine))
+                return new String[0];
             int argc;
             var argv = CommandLineToArgvW(commandLine, out argc);
             if (argv == IntPtr.Zero)

@@ -105,7 +105,7 @@ namespace MideVia.Classes.Core
                                 p = Process.Start("regedit.exe", string.Format("/e \"{0}\" \"{1}\"", regBackupFileName, registryModifyKey.Name));
                                 p.WaitForExit();
                             }
-                            catch (Exception)
+                            finally
                             {
                                 p.Dispose();
                             }
@@ -139,6 +139,7 @@ namespace MideVia.Classes.Core
                 {
                     p = Process.Start("regedit.exe", string.Format("/s \"{0}\"", action.BackedUpKeyPath));
                     p.WaitForExit();
+                    p.Dispose();
                     Common.LogInThread("Registry backup restored.");
                 }
                 else
@@ -180,6 +181,7 @@ namespace MideVia.Classes.Core
                             }
 
                             key.DeleteValue(action.NewValueName, false);
+                            key.Close();
 
                             Common.LogInThread("Deleted value {0}", action.NewValueName);
                         }
@@ -200,6 +202,7 @@ namespace MideVia.Classes.Core
                                 }
 
                                 key.SetValue(action.PreviousValueName, action.PreviousValueData, action.PreviousRegistryValueKind);
+                                key.Close();
 
                                 Common.LogInThread("Restored value {0} with data {1} or type {2}", action.PreviousValueName, action.PreviousValueData, action.PreviousRegistryValueKind);
                             }
@@ -219,6 +222,7 @@ namespace MideVia.Classes.Core
                         }
 
                         key.SetValue(action.PreviousValueName, action.PreviousValueData, action.PreviousRegistryValueKind);
+                        key.Close();
 
                         Common.LogInThread("Restored value {0} with data {1} or type {2}", action.PreviousValueName, action.PreviousValueData, action.PreviousRegistryValueKind);
                     }

@@ -70,6 +70,10 @@ namespace MideVia.Classes.Core
                         foreach (var element in elementSelected)
                         {
                             XAttribute oldAttribute = element.Attribute(xmlChange.Text);
+                            if (oldAttribute == null)
+                            {
+                                continue;
+                            }
                             XAttribute newAttribute = new XAttribute(xmlChange.Value, oldAttribute.Value);
                             element.Add(newAttribute);
                             oldAttribute.Remove();
@@ -80,6 +84,10 @@ namespace MideVia.Classes.Core
                         foreach (var element in elementSelected)
                         {
                             XAttribute attribute = element.Attribute(xmlChange.Text);
+                            if (attribute == null)
+                            {
+                                continue;
+                            }
                             attribute.Value = xmlChange.Value;
                             Common.LogInThread("Attribute Value Changed");
                         }
@@ -88,6 +96,10 @@ namespace MideVia.Classes.Core
                         foreach (var element in elementSelected)
                         {
                             XAttribute attribute = element.Attribute(xmlChange.Text);
+                            if (attribute == null)
+                            {
+                                continue;
+                            }
                             attribute.Remove();
                             Common.LogInThread("Attribute Removed");
                         }

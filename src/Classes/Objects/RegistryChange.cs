@@ -1,7 +1,9 @@
+using System.Xml.Serialization;
 using Microsoft.Win32;
 
 namespace MideVia.Classes.Objects
 {
+    [XmlInclude(typeof(string[]))]
     public class RegistryChange : Task
     {
         public RegistryAction Action { get; set; }
