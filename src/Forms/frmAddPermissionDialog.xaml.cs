@@ -77,6 +77,11 @@ namespace MideVia.Forms
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            if (cmbFileSystemRights.SelectedValue == null || cmbAccessControlType.SelectedValue == null)
+            {
+                return;
+            }
+
             SetPermission();
             if (String.IsNullOrEmpty(Permission.FileNameOrPath))
             {

@@ -48,6 +48,11 @@ namespace MideVia.Forms
 
         public ProcessCall ProcessCall { get; set; }
 
+        /// <summary>
+        /// The references chosen so far, given to ProcessCall by OK only.
+        /// </summary>
+        private List<string> referenceList, rollbackReferenceList;
+
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             ProcessCall.FilePath = txtProcess.Text;
@@ -59,6 +64,8 @@ namespace MideVia.Forms
             ProcessCall.Type = (ProcessCallType)Convert.ToInt32(cmbType.SelectedValue);
             ProcessCall.IsFileInInstallation = chkIsFileInInstallation.IsChecked.Value;
             ProcessCall.IsRollbackFileInInstallation = chkIsRollbackFileInInstallation.IsChecked.Value;
+            ProcessCall.ReferenceList = referenceList ?? ProcessCall.ReferenceList;
+            ProcessCall.RollbackReferenceList = rollbackReferenceList ?? ProcessCall.RollbackReferenceList;
 
             if (ProcessCall.Type == ProcessCallType.Plugin)
             {
@@ -168,7 +175,8 @@ namespace MideVia.Forms
             if (openFile.ShowDialog() == true)
             {
                 string fileName = Path.GetFileName(openFile.FileName);
-                File.Copy(openFile.FileName, fileName, true);
+                if (!string.Equals(Path.GetFullPath(openFile.FileName), Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase))
+                    File.Copy(openFile.FileName, fileName, true);
                 txtProcess.Text = fileName;
             }
         }
@@ -181,37 +189,38 @@ namespace MideVia.Forms
             if (openFile.ShowDialog() == true)
             {
                 string fileName = Path.GetFileName(openFile.FileName);
-                File.Copy(openFile.FileName, fileName, true);
+                if (!string.Equals(Path.GetFullPath(openFile.FileName), Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase))
+                    File.Copy(openFile.FileName, fileName, true);
                 txtRollbackProcess.Text = fileName;
             }
         }
 
         private void btnReferences_Click(object sender, RoutedEventArgs e)
         {
-            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(ProcessCall.ReferenceList);
+            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(referenceList ?? ProcessCall.ReferenceList);
             if (frmAdd.ShowDialog().Value)
             {
-                ProcessCall.ReferenceList.Clear();
+                referenceList = new List<string>();
                 foreach (string file in frmAdd.Files)
                 {
-                    if (file.ToLowerInvariant() != Path.GetFileName(file).ToLowerInvariant())
+                    if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(Path.GetFileName(file)), StringComparison.OrdinalIgnoreCase))
                         File.Copy(file, Path.GetFileName(file), true);
-                    ProcessCall.ReferenceList.Add(Path.GetFileName(file));
+                    referenceList.Add(Path.GetFileName(file));
                 }
             }
         }
 
         private void btnRollbackReferences_Click(object sender, RoutedEventArgs e)
         {
-            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(ProcessCall.RollbackReferenceList);
+            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(rollbackReferenceList ?? ProcessCall.RollbackReferenceList);
             if (frmAdd.ShowDialog().Value)
             {
-                ProcessCall.RollbackReferenceList.Clear();
+                rollbackReferenceList = new List<string>();
                 foreach (string file in frmAdd.Files)
                 {
-                    if (file.ToLowerInvariant() != Path.GetFileName(file).ToLowerInvariant())
+                    if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(Path.GetFileName(file)), StringComparison.OrdinalIgnoreCase))
                         File.Copy(file, Path.GetFileName(file), true);
-                    ProcessCall.RollbackReferenceList.Add(Path.GetFileName(file));
+                    rollbackReferenceList.Add(Path.GetFileName(file));
                 }
             }
         }

@@ -71,7 +71,7 @@ namespace MideVia.Forms
 				MessageBox.Show("Please enter a key path!");
 				return;
 			}
-			if (this.RegistryChange.Action == RegistryAction.CreateOrUpdate && !string.IsNullOrEmpty(this.RegistryChange.ValueName) && this.RegistryChange.ValueData == null)
+			if (this.RegistryChange.Action == RegistryAction.CreateOrUpdate && !string.IsNullOrEmpty(this.RegistryChange.ValueName) && string.IsNullOrEmpty(txtValueData.Text))
 			{
 				MessageBox.Show("Please enter the value's data!");
 				return;

@@ -42,6 +42,13 @@ namespace MideVia.Forms
 			}
 			if (lsbServices.SelectedItems.Count > 0)
 				parentWindow.Bind();
+
+			// A name typed in (or picked from the suggestions) that the list did not add already
+			if (!string.IsNullOrWhiteSpace(txtService.Text) && !parentWindow.Patch.Services.Contains(txtService.Text))
+			{
+				parentWindow.Patch.Services.Add(txtService.Text);
+				parentWindow.Bind();
+			}
 		}
 
 		private void lsbServices_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -19,6 +19,11 @@ namespace MideVia.Forms
     {
         public ConditionalPlugin ConditionalPlugin { get; set; }
 
+        /// <summary>
+        /// The references of the plugin chosen in cmbCondition, given to it by Add or Update.
+        /// </summary>
+        private List<string> referenceList = new List<string>();
+
         public frmConditionalPlugins()
         {
             InitializeComponent();
@@ -47,6 +52,7 @@ namespace MideVia.Forms
                     txtPlugin.Text = string.Empty;
                     txtParameters.Text = string.Empty;
                     cmbResult.SelectedIndex = 0;
+                    referenceList = new List<string>();
                     btnAdd.Content = "Add";
                     btnDelete.IsEnabled = false;
                 }
@@ -56,6 +62,7 @@ namespace MideVia.Forms
                     txtPlugin.Text = plugin.FilePath;
                     txtParameters.Text = plugin.Paramaters;
                     cmbResult.SelectedValue = plugin.ExpectedResult;
+                    referenceList = new List<string>(plugin.ReferenceList);
                     btnAdd.Content = "Update";
                     btnDelete.IsEnabled = true;
                 }
@@ -71,25 +78,28 @@ namespace MideVia.Forms
             if (ofd.ShowDialog() == true)
             {
                 string filePath = Path.GetFileName(ofd.FileName);
-                File.Copy(ofd.FileName, filePath, true);
+                if (!string.Equals(Path.GetFullPath(ofd.FileName), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Copy(ofd.FileName, filePath, true);
+                }
                 txtPlugin.Text = filePath;
             }
         }
 
         private void btnReferences_Click(object sender, RoutedEventArgs e)
         {
-            frmMultipleFileSelecter formMultipleFileSelecter = new frmMultipleFileSelecter(this.ConditionalPlugin.ReferenceList);
+            frmMultipleFileSelecter formMultipleFileSelecter = new frmMultipleFileSelecter(referenceList);
             if (formMultipleFileSelecter.ShowDialog().Value)
             {
-                this.ConditionalPlugin.ReferenceList.Clear();
+                referenceList.Clear();
 
                 foreach (string filePath in formMultipleFileSelecter.Files)
                 {
-                    if (filePath.ToLowerInvariant() != Path.GetFileName(filePath).ToLowerInvariant()) // Change Directory
+                    if (!string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(Path.GetFileName(filePath)), StringComparison.OrdinalIgnoreCase)) // Change Directory
                     {
                         File.Copy(filePath, Path.GetFileName(filePath), true);
                     }
-                    this.ConditionalPlugin.ReferenceList.Add(Path.GetFileName(filePath));
+                    referenceList.Add(Path.GetFileName(filePath));
                 }
             }
         }
@@ -108,6 +118,7 @@ namespace MideVia.Forms
             plugin.ExpectedResult = (bool)cmbResult.SelectedValue;
             plugin.FilePath = txtPlugin.Text;
             plugin.Paramaters = txtParameters.Text;
+            plugin.ReferenceList = referenceList;
             if (button.Content == "Add")
             {
                 Common.ConditionalPlugins.Add(plugin);
@@ -124,6 +135,11 @@ namespace MideVia.Forms
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            if ((int)cmbCondition.SelectedValue == 0)
+            {
+                MessageBox.Show("Please choose a plugin!");
+                return;
+            }
             this.ConditionalPlugin = Common.ConditionalPlugins.Where(conditionalPlugin => conditionalPlugin.ID == (int)cmbCondition.SelectedValue).First();
             this.DialogResult = true;
             this.Close();

@@ -67,6 +67,7 @@ namespace MideVia.Forms
 
             Common.Patch = patch;
             Common.IsSilentRun = isSilentRun;
+            ParentWindow = parentWindow;
 
             txtPatchDescription.Text = Common.Patch.Description;
 
@@ -98,6 +99,7 @@ namespace MideVia.Forms
                 catch (NullReferenceException)
                 {
                     System.Windows.MessageBox.Show("Make sure the product is installed on this machine!", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    btnPatch.IsEnabled = btnRollback.IsEnabled = false;
                     return;
                 }
             }
@@ -136,14 +138,14 @@ namespace MideVia.Forms
             {
                 Common.BuildVersionString = string.Empty;
             }
+            hklmSub64?.Close();
+            hklm64?.Close();
 
             // Ensure that the rollback button can never be on if this patch doesn't support rollbacks at all.
             if (btnRollback.IsEnabled && !Common.Patch.IsEnabledRollback)
             {
                 btnRollback.IsEnabled = false;
             }
-
-            ParentWindow = parentWindow;
 
             logTimer = new System.Timers.Timer(100);
             logTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnLogCheck);
@@ -188,6 +190,12 @@ namespace MideVia.Forms
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void btnPatch_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrWhiteSpace(Common.PatchFolderPath))
+            {
+                System.Windows.MessageBox.Show("Make sure the product is installed on this machine!", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             // BUILD ENSURANCE
             // Build Parent PatchFolder if it doesnt exist
             if (!Directory.Exists(Common.ParentPatchFolder))
@@ -237,12 +245,6 @@ namespace MideVia.Forms
                 Common.FileIO.DeleteFolder(Common.PatchFolderPath); // Delete it, and create again so we know its not messy
             }
             Directory.CreateDirectory(Common.PatchFolderPath);
-
-            if (string.IsNullOrWhiteSpace(Common.PatchFolderPath))
-            {
-                System.Windows.MessageBox.Show("Make sure the product is installed on this machine!", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
 
             base.Height = 470;
             lstStatus.Items.Clear();
@@ -624,7 +626,12 @@ namespace MideVia.Forms
         {
             try
             {
-                Common.ClearLogsInThread();
+                lock (logLock)
+                {
+                    Common.ClearLogsInThread();
+                    lstStatus.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new MethodInvoker(
+                        delegate() { lstStatus.Items.Clear(); }));
+                }
                 logTimer.Start();
 
                 Common.LogInThread("Rollback started");
