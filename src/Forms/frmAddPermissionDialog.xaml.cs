@@ -45,19 +45,19 @@ namespace MideVia.Forms
 
             switch (permission.FileSystemRights)
             {
-                case 278:
+                case (int)FileSystemRights.Write:
                     cmbFileSystemRights.SelectedValue = "0";
                     break;
-                case 131209:
+                case (int)FileSystemRights.Read:
                     cmbFileSystemRights.SelectedValue = "1";
                     break;
-                case 131241:
+                case (int)FileSystemRights.ReadAndExecute:
                     cmbFileSystemRights.SelectedValue = "2";
                     break;
-                case 197055:
+                case (int)FileSystemRights.Modify:
                     cmbFileSystemRights.SelectedValue = "3";
                     break;
-                case 2032127:
+                case (int)FileSystemRights.FullControl:
                     cmbFileSystemRights.SelectedValue = "4";
                     break;
             }
@@ -148,19 +148,19 @@ namespace MideVia.Forms
             switch (value)
             {
                 case "0":
-                    Permission.FileSystemRights = 278;
+                    Permission.FileSystemRights = (int)FileSystemRights.Write;
                     break;
                 case "1":
-                    Permission.FileSystemRights = 131209;
+                    Permission.FileSystemRights = (int)FileSystemRights.Read;
                     break;
                 case "2":
-                    Permission.FileSystemRights = 131241;
+                    Permission.FileSystemRights = (int)FileSystemRights.ReadAndExecute;
                     break;
                 case "3":
-                    Permission.FileSystemRights = 197055;
+                    Permission.FileSystemRights = (int)FileSystemRights.Modify;
                     break;
                 case "4":
-                    Permission.FileSystemRights = 2032127;
+                    Permission.FileSystemRights = (int)FileSystemRights.FullControl;
                     break;
             }
 

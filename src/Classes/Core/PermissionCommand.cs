@@ -519,22 +519,22 @@ namespace MideVia.Classes.Core
                 activeFiles.Add(FileSystemRights.WriteExtendedAttributes);
             }
             // Generic read
-            if ((fileSystemRightsValue & int.MinValue) == int.MinValue)
+            if ((fileSystemRightsValue & (int)GenericRights.GENERIC_READ) == (int)GenericRights.GENERIC_READ)
             {
                 activeFiles.Add(FileSystemRights.Read);
             }
             // Generic write
-            if ((fileSystemRightsValue & 0x40000000) == 0x40000000)
+            if ((fileSystemRightsValue & (int)GenericRights.GENERIC_WRITE) == (int)GenericRights.GENERIC_WRITE)
             {
                 activeFiles.Add(FileSystemRights.Write);
             }
             // Generic execute
-            if ((fileSystemRightsValue & 0x20000000) == 0x20000000)
+            if ((fileSystemRightsValue & (int)GenericRights.GENERIC_EXECUTE) == (int)GenericRights.GENERIC_EXECUTE)
             {
                 activeFiles.Add(FileSystemRights.ExecuteFile);
             }
             // Generic all
-            if ((fileSystemRightsValue & 0x10000000) == 0x10000000)
+            if ((fileSystemRightsValue & (int)GenericRights.GENERIC_ALL) == (int)GenericRights.GENERIC_ALL)
             {
                 activeFiles.Add(FileSystemRights.FullControl);
             }
