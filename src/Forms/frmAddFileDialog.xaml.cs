@@ -93,7 +93,7 @@ namespace MideVia.Forms
             }
 
             //Action type
-            File.Action = (PathFileAction)Convert.ToInt32(cmbActionType.SelectedValue);
+            File.Action = (PatchFileAction)Convert.ToInt32(cmbActionType.SelectedValue);
 
             //Bitness
             File.BitnessDependancy = (Bitness)Convert.ToInt32(cmbBitness.SelectedValue);
@@ -106,7 +106,7 @@ namespace MideVia.Forms
             File.IsDeleteRecursive = chkIsDeleteRecursive.IsChecked.Value;
 
             //For wildcard deletes, we use the DeleteFilter property as the Source for simplicity elsewhere
-            if (File.Action == PathFileAction.FilesInFolderDelete || File.Action == PathFileAction.FoldersInFolderDelete)
+            if (File.Action == PatchFileAction.FilesInFolderDelete || File.Action == PatchFileAction.FoldersInFolderDelete)
             {
                 File.Source = File.DeleteFilter;
             }
@@ -154,13 +154,13 @@ namespace MideVia.Forms
             try
             {
                 //Get the action type
-                PathFileAction action = (PathFileAction)Convert.ToInt32(cmbActionType.SelectedValue);
+                PatchFileAction action = (PatchFileAction)Convert.ToInt32(cmbActionType.SelectedValue);
 
                 //Prep file name
                 string fileName = string.Empty;
 
                 //Do nothing if we are doing a wildcard file delete
-                if (action != PathFileAction.FilesInFolderDelete && action != PathFileAction.FoldersInFolderDelete)
+                if (action != PatchFileAction.FilesInFolderDelete && action != PatchFileAction.FoldersInFolderDelete)
                 {
                     //Don't do anything if there is no source selected first
                     if (string.IsNullOrWhiteSpace(txtSourceFile.Text))
@@ -195,7 +195,7 @@ namespace MideVia.Forms
                     lsbDestinations.Items.Clear();
                 }
 
-                if (action != PathFileAction.FilesInFolderDelete && action != PathFileAction.FoldersInFolderDelete)
+                if (action != PatchFileAction.FilesInFolderDelete && action != PatchFileAction.FoldersInFolderDelete)
                 {
                     //Add it to the list box
                     lsbDestinations.Items.Add(destination);
@@ -254,14 +254,14 @@ namespace MideVia.Forms
         private void cmbActionType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             //Fetch the dropdown selected value
-            PathFileAction newSelectedValue = (PathFileAction)Int32.Parse(((KeyValuePair<string, string>)e.AddedItems[0]).Value);
+            PatchFileAction newSelectedValue = (PatchFileAction)Int32.Parse(((KeyValuePair<string, string>)e.AddedItems[0]).Value);
 
             //Select the grid to be shown for the action
             switch (newSelectedValue)
             {
                 //File related
-                case PathFileAction.FileCreateOrUpdate:
-                case PathFileAction.FileUpdateOnly:
+                case PatchFileAction.FileCreateOrUpdate:
+                case PatchFileAction.FileUpdateOnly:
 
                     grdNewName.Visibility = Visibility.Collapsed;
                     grdVersions.Visibility = Visibility.Visible;
@@ -270,14 +270,14 @@ namespace MideVia.Forms
                     btnBrowseSource.Visibility = Visibility.Visible;
 
                     break;
-                case PathFileAction.FolderRename:
+                case PatchFileAction.FolderRename:
                     grdNewName.Visibility = Visibility.Visible;
                     grdVersions.Visibility = Visibility.Collapsed;
                     grdDeletePattern.Visibility = Visibility.Collapsed;
                     grdSource.Visibility = Visibility.Visible;
                     btnBrowseSource.Visibility = Visibility.Collapsed;
                     break;
-                case PathFileAction.FileRename:
+                case PatchFileAction.FileRename:
 
                     grdNewName.Visibility = Visibility.Visible;
                     grdVersions.Visibility = Visibility.Visible;
@@ -285,8 +285,8 @@ namespace MideVia.Forms
                     grdSource.Visibility = Visibility.Visible;
                     btnBrowseSource.Visibility = Visibility.Collapsed;
                     break;
-                case PathFileAction.FolderCreate:
-                case PathFileAction.FolderDelete:
+                case PatchFileAction.FolderCreate:
+                case PatchFileAction.FolderDelete:
 
                     grdNewName.Visibility = Visibility.Collapsed;
                     grdVersions.Visibility = Visibility.Collapsed;
@@ -295,7 +295,7 @@ namespace MideVia.Forms
                     btnBrowseSource.Visibility = Visibility.Collapsed;
 
                     break;
-                case PathFileAction.FileDelete:
+                case PatchFileAction.FileDelete:
 
                     grdNewName.Visibility = Visibility.Collapsed;
                     grdVersions.Visibility = Visibility.Visible;
@@ -304,14 +304,14 @@ namespace MideVia.Forms
                     btnBrowseSource.Visibility = Visibility.Collapsed; 
 
                     break;
-                case PathFileAction.FilesInFolderDelete:
+                case PatchFileAction.FilesInFolderDelete:
 
                     grdNewName.Visibility = Visibility.Collapsed;
                     grdVersions.Visibility = Visibility.Collapsed;
                     grdDeletePattern.Visibility = Visibility.Visible;
                     grdSource.Visibility = Visibility.Collapsed;
                     break;
-                case PathFileAction.FoldersInFolderDelete:
+                case PatchFileAction.FoldersInFolderDelete:
 
                     grdNewName.Visibility = Visibility.Collapsed;
                     grdVersions.Visibility = Visibility.Collapsed;

@@ -12,7 +12,7 @@ namespace MideVia.Tests
 {
     public class FileTaskTests
     {
-        private static PatchFile Task(PathFileAction action, string source, params string[] destinations)
+        private static PatchFile Task(PatchFileAction action, string source, params string[] destinations)
         {
             PatchFile file = new PatchFile { Action = action, Source = source };
             file.Destinations.AddRange(destinations);
@@ -32,13 +32,13 @@ namespace MideVia.Tests
 
                 Common.Patch.Tasks = new Task[]
                 {
-                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "a.txt", "new a"), Path.Combine("app", "a.txt")),
-                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "n.txt", "new n"), Path.Combine("app", "n.txt")),
-                    Task(PathFileAction.FileUpdateOnly, product.Write(product.Sources, "u.txt", "new u"), Path.Combine("app", "u.txt")),
-                    Task(PathFileAction.FileCreateOrUpdate, product.Write(product.Sources, "x.dll", "new x"), "*\\x.dll"),
-                    new PatchFile { Action = PathFileAction.FileRename, Source = "ren.txt", NewName = "renamed.txt", Destinations = { "ren.txt" } },
-                    Task(PathFileAction.FileDelete, "del.txt", "del.txt"),
-                    new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = product.Write(product.Sources, "c.dll", "common"), IsCommonDLL = true },
+                    Task(PatchFileAction.FileCreateOrUpdate, product.Write(product.Sources, "a.txt", "new a"), Path.Combine("app", "a.txt")),
+                    Task(PatchFileAction.FileCreateOrUpdate, product.Write(product.Sources, "n.txt", "new n"), Path.Combine("app", "n.txt")),
+                    Task(PatchFileAction.FileUpdateOnly, product.Write(product.Sources, "u.txt", "new u"), Path.Combine("app", "u.txt")),
+                    Task(PatchFileAction.FileCreateOrUpdate, product.Write(product.Sources, "x.dll", "new x"), "*\\x.dll"),
+                    new PatchFile { Action = PatchFileAction.FileRename, Source = "ren.txt", NewName = "renamed.txt", Destinations = { "ren.txt" } },
+                    Task(PatchFileAction.FileDelete, "del.txt", "del.txt"),
+                    new PatchFile { Action = PatchFileAction.FileCreateOrUpdate, Source = product.Write(product.Sources, "c.dll", "common"), IsCommonDLL = true },
                 }.ToList();
 
                 foreach (PatchFile file in Common.Patch.Tasks)
@@ -89,12 +89,12 @@ namespace MideVia.Tests
 
                 Common.Patch.Tasks = new Task[]
                 {
-                    Task(PathFileAction.FolderCreate, "newdir", "newdir"),
-                    new PatchFile { Action = PathFileAction.FolderRename, Source = "old", NewName = "renamed", Destinations = { "old" } },
-                    Task(PathFileAction.FolderDelete, "gone", "*\\gone"),
-                    new PatchFile { Action = PathFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs", "logs2" } },
-                    new PatchFile { Action = PathFileAction.FoldersInFolderDelete, Source = "t*", DeleteFilter = "t*", ExceptionFilter = "keep", Destinations = { "cache" } },
-                    new PatchFile { Action = PathFileAction.FolderDelete, Source = "plug", IsCommonDLL = true },
+                    Task(PatchFileAction.FolderCreate, "newdir", "newdir"),
+                    new PatchFile { Action = PatchFileAction.FolderRename, Source = "old", NewName = "renamed", Destinations = { "old" } },
+                    Task(PatchFileAction.FolderDelete, "gone", "*\\gone"),
+                    new PatchFile { Action = PatchFileAction.FilesInFolderDelete, Source = "*.log", DeleteFilter = "*.log", ExceptionFilter = "keep.log", IsDeleteRecursive = true, Destinations = { "logs", "logs2" } },
+                    new PatchFile { Action = PatchFileAction.FoldersInFolderDelete, Source = "t*", DeleteFilter = "t*", ExceptionFilter = "keep", Destinations = { "cache" } },
+                    new PatchFile { Action = PatchFileAction.FolderDelete, Source = "plug", IsCommonDLL = true },
                 }.ToList();
 
                 foreach (PatchFile file in Common.Patch.Tasks)
@@ -140,13 +140,13 @@ namespace MideVia.Tests
                 string source = product.Write(product.Sources, "lib.dll", "patched");
                 string fileVersion = FileVersionInfo.GetVersionInfo(installed).FileVersion;
 
-                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = "0.0.0.1", Destinations = { "lib.dll" } });
-                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, AssemblyVersion = "0.0.0.1", Destinations = { "lib.dll" } });
+                Common.FileCore.FilePatch(new PatchFile { Action = PatchFileAction.FileCreateOrUpdate, Source = source, FileVersion = "0.0.0.1", Destinations = { "lib.dll" } });
+                Common.FileCore.FilePatch(new PatchFile { Action = PatchFileAction.FileCreateOrUpdate, Source = source, AssemblyVersion = "0.0.0.1", Destinations = { "lib.dll" } });
                 Assert.NotEqual("patched", File.ReadAllText(destination));
                 Assert.Equal(2, Common.GetLogsInThread().Count(log => log.Contains("does not match expected version")));
                 Assert.Empty(Common.PatchExecutions);
 
-                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = fileVersion, Destinations = { "lib.dll" } });
+                Common.FileCore.FilePatch(new PatchFile { Action = PatchFileAction.FileCreateOrUpdate, Source = source, FileVersion = fileVersion, Destinations = { "lib.dll" } });
                 Assert.Equal("patched", File.ReadAllText(destination));
 
                 // A file version with text after the numbers, as Windows' own binaries have
@@ -158,7 +158,7 @@ namespace MideVia.Tests
                 Encoding.Unicode.GetBytes("1.2.3.4 (r)").CopyTo(bytes, at);
                 File.WriteAllBytes(described, bytes);
 
-                Common.FileCore.FilePatch(new PatchFile { Action = PathFileAction.FileCreateOrUpdate, Source = source, FileVersion = "1.2.3.4", Destinations = { "described.dll" } });
+                Common.FileCore.FilePatch(new PatchFile { Action = PatchFileAction.FileCreateOrUpdate, Source = source, FileVersion = "1.2.3.4", Destinations = { "described.dll" } });
                 Assert.Equal("patched", File.ReadAllText(described));
             }
         }

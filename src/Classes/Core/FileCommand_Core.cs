@@ -30,12 +30,12 @@ namespace MideVia.Classes.Core
             bool isDirectory = false;
             switch (file.Action)
             {
-                case PathFileAction.FolderCreate:
-                case PathFileAction.FolderRename:
-                case PathFileAction.FolderDelete:
+                case PatchFileAction.FolderCreate:
+                case PatchFileAction.FolderRename:
+                case PatchFileAction.FolderDelete:
                     isDirectory = true;
                     break;
-                case PathFileAction.FilesInFolderDelete:
+                case PatchFileAction.FilesInFolderDelete:
                     foreach (var destination in file.Destinations)
                     {
                         var option = SearchOption.TopDirectoryOnly;
@@ -63,7 +63,7 @@ namespace MideVia.Classes.Core
                             }
 
                             var fileClone = file.Clone();
-                            fileClone.Action = PathFileAction.FileDelete;
+                            fileClone.Action = PatchFileAction.FileDelete;
                             fileClone.Destinations.Clear();
                             fileClone.Destinations.Add(filterItem);
                             fileClone.Source = Path.GetFileName(filterItem);
@@ -78,7 +78,7 @@ namespace MideVia.Classes.Core
 
                     Common.LogInThread("File Action Complete");
                     return;
-                case PathFileAction.FoldersInFolderDelete:
+                case PatchFileAction.FoldersInFolderDelete:
                     foreach (var destination in file.Destinations)
                     {
                         var option = SearchOption.TopDirectoryOnly;
@@ -106,7 +106,7 @@ namespace MideVia.Classes.Core
                             }
 
                             var fileClone = file.Clone();
-                            fileClone.Action = PathFileAction.FolderDelete;
+                            fileClone.Action = PatchFileAction.FolderDelete;
                             fileClone.Destinations.Clear();
                             fileClone.Destinations.Add(filterItem);
                             fileClone.Source = Path.GetFileName(filterItem);
@@ -159,16 +159,16 @@ namespace MideVia.Classes.Core
 
                     switch (file.Action)
                     {
-                        case PathFileAction.FileCreateOrUpdate:
-                        case PathFileAction.FileUpdateOnly:
-                            Common.FilePatch.FilePatchAddFile(file.Source, thisFileFolderName, file.Action == PathFileAction.FileCreateOrUpdate);
+                        case PatchFileAction.FileCreateOrUpdate:
+                        case PatchFileAction.FileUpdateOnly:
+                            Common.FilePatch.FilePatchAddFile(file.Source, thisFileFolderName, file.Action == PatchFileAction.FileCreateOrUpdate);
                             Common.LogInThread("File copied");
                             break;
-                        case PathFileAction.FileRename:
+                        case PatchFileAction.FileRename:
                             Common.FilePatch.FilePatchRenameFile(thisFileFolderName, file.NewName);
                             Common.LogInThread("File renamed");
                             break;
-                        case PathFileAction.FileDelete:
+                        case PatchFileAction.FileDelete:
                             Common.FilePatch.FilePatchDeleteFile(thisFileFolderName);
                             Common.LogInThread("File deleted");
                             break;
@@ -180,15 +180,15 @@ namespace MideVia.Classes.Core
 
                     switch (file.Action)
                     {
-                        case PathFileAction.FolderCreate:
+                        case PatchFileAction.FolderCreate:
                             Common.FilePatch.FilePatchAddFolder(containingFolder);
                             Common.LogInThread("Folder created");
                             break;
-                        case PathFileAction.FolderRename:
+                        case PatchFileAction.FolderRename:
                             Common.FilePatch.FilePatchRenameFolder(containingFolder, file.NewName);
                             Common.LogInThread("Folder renamed");
                             break;
-                        case PathFileAction.FolderDelete:
+                        case PatchFileAction.FolderDelete:
                             Common.FilePatch.FilePatchDeleteFolder(containingFolder);
                             Common.LogInThread("Folder deleted");
                             break;
@@ -217,8 +217,8 @@ namespace MideVia.Classes.Core
 
                             switch (file.Action)
                             {
-                                case PathFileAction.FileCreateOrUpdate:
-                                case PathFileAction.FileUpdateOnly:
+                                case PatchFileAction.FileCreateOrUpdate:
+                                case PatchFileAction.FileUpdateOnly:
                                     var isPDB = Path.GetExtension(destination).ToLower() == ".pdb";
 
                                     if (!isPDB)
@@ -239,7 +239,7 @@ namespace MideVia.Classes.Core
                                                 continue;
                                             }
 
-                                            Common.FilePatch.FilePatchAddFile(sourcePath, item.FullName, file.Action == PathFileAction.FileCreateOrUpdate);
+                                            Common.FilePatch.FilePatchAddFile(sourcePath, item.FullName, file.Action == PatchFileAction.FileCreateOrUpdate);
                                             Common.LogInThread("File copied");
 
                                         }
@@ -289,7 +289,7 @@ namespace MideVia.Classes.Core
                                     }
 
                                     break;
-                                case PathFileAction.FileRename:
+                                case PatchFileAction.FileRename:
                                     {
                                         sourceItemName = Path.GetFileName(destination);
                                         var itemsInDir = root.GetFiles(sourceItemName, SearchOption.AllDirectories);
@@ -321,7 +321,7 @@ namespace MideVia.Classes.Core
                                         }
                                         break;
                                     }
-                                case PathFileAction.FileDelete:
+                                case PatchFileAction.FileDelete:
                                     {
                                         sourceItemName = Path.GetFileName(destination);
                                         var itemsInDir = root.GetFiles(sourceItemName, SearchOption.AllDirectories);
@@ -378,16 +378,16 @@ namespace MideVia.Classes.Core
 
                             switch (file.Action)
                             {
-                                case PathFileAction.FileCreateOrUpdate:
-                                case PathFileAction.FileUpdateOnly:
-                                    Common.FilePatch.FilePatchAddFile(file.Source, fullPath, file.Action == PathFileAction.FileCreateOrUpdate);
+                                case PatchFileAction.FileCreateOrUpdate:
+                                case PatchFileAction.FileUpdateOnly:
+                                    Common.FilePatch.FilePatchAddFile(file.Source, fullPath, file.Action == PatchFileAction.FileCreateOrUpdate);
                                     Common.LogInThread("File copied");
                                     break;
-                                case PathFileAction.FileRename:
+                                case PatchFileAction.FileRename:
                                     Common.FilePatch.FilePatchRenameFile(fullPath, file.NewName);
                                     Common.LogInThread("File renamed");
                                     break;
-                                case PathFileAction.FileDelete:
+                                case PatchFileAction.FileDelete:
                                     Common.FilePatch.FilePatchDeleteFile(fullPath);
                                     Common.LogInThread("File deleted");
                                     break;
@@ -415,9 +415,9 @@ namespace MideVia.Classes.Core
 
                             switch (file.Action)
                             {
-                                case PathFileAction.FolderCreate:
+                                case PatchFileAction.FolderCreate:
                                     continue;
-                                case PathFileAction.FolderRename:
+                                case PatchFileAction.FolderRename:
                                     {
 
                                         sourceItemName = Path.GetFileName(destination);
@@ -437,7 +437,7 @@ namespace MideVia.Classes.Core
 
                                         break;
                                     }
-                                case PathFileAction.FolderDelete:
+                                case PatchFileAction.FolderDelete:
                                     {
 
                                         sourceItemName = Path.GetFileName(destination);
@@ -480,15 +480,15 @@ namespace MideVia.Classes.Core
 
                             switch (file.Action)
                             {
-                                case PathFileAction.FolderCreate:
+                                case PatchFileAction.FolderCreate:
                                     Common.FilePatch.FilePatchAddFolder(fullPath);
                                     Common.LogInThread("Folder created");
                                     break;
-                                case PathFileAction.FolderRename:
+                                case PatchFileAction.FolderRename:
                                     Common.FilePatch.FilePatchRenameFolder(fullPath, file.NewName);
                                     Common.LogInThread("Folder renamed");
                                     break;
-                                case PathFileAction.FolderDelete:
+                                case PatchFileAction.FolderDelete:
                                     Common.FilePatch.FilePatchDeleteFolder(fullPath);
                                     Common.LogInThread("Folder deleted");
                                     break;
@@ -571,7 +571,7 @@ namespace MideVia.Classes.Core
                 {
                     var file = new PatchFile();
                     file.BitnessDependancy = Bitness.Any;
-                    file.Action = PathFileAction.FileUpdateOnly;
+                    file.Action = PatchFileAction.FileUpdateOnly;
                     file.IsCommonDLL = false;
                     file.Source = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Files", orphanFile);
                     file.Destinations.Add(string.Format("*\\{0}", file.FileFolderName));

@@ -61,7 +61,7 @@ namespace MideVia.Classes.Objects
         GENERIC_ALL = 0x10000000
     }
 
-    public enum PathFileAction
+    public enum PatchFileAction
     {
         FileCreateOrUpdate,     //Create if file does not exist, always replace file if it exists      
         FileUpdateOnly,         //Only update if file exists

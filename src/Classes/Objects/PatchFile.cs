@@ -9,7 +9,7 @@ namespace MideVia.Classes.Objects
         public string Source { get; set; }
         public string NewName { get; set; }
         public List<string> Destinations { get; set; } = new List<string>();
-        public PathFileAction Action { get; set; }
+        public PatchFileAction Action { get; set; }
         public string FileVersion { get; set; }
         public string AssemblyVersion { get; set; }
         public bool IsCommonDLL { get; set; }
