@@ -15,7 +15,7 @@ namespace MideVia.Forms
         }
         public ServiceKillDialogResult ServiceKillDialogResult { get; set; }
 
-        public void frmServiceKillDialogThread(string processName, string fileName, int processCount)
+        public void SetLockingProcess(string processName, string fileName, int processCount)
         {
             InitializeComponent();
 

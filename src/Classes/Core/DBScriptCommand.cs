@@ -23,10 +23,10 @@ namespace MideVia.Classes.Core
                 "icuuc30.dll"
                 };
 
-            string executableFoler = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string executableFolder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
             foreach (string file in files)
             {
-                string filePath = Path.Combine(executableFoler, file);
+                string filePath = Path.Combine(executableFolder, file);
                 if (!File.Exists(filePath))
                 {
                     // Find the correct file
@@ -53,10 +53,10 @@ namespace MideVia.Classes.Core
                 {"System.Data.SqlServerCe.dll", 296816}
                 };
 
-            string executableFoler = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string executableFolder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
             foreach (var file in files)
             {
-                string filePath = Path.Combine(executableFoler, file.Key);
+                string filePath = Path.Combine(executableFolder, file.Key);
                 if (!File.Exists(filePath))
                 {
                     // Find the correct file

@@ -149,10 +149,10 @@ namespace MideVia.Classes.Core
             {
                 if (!isDirectory)
                 {
-                    var thisFileFolderName = Path.Combine(Common.CommonFolder, Path.GetFileName(file.Source));
+                    var commonFilePath = Path.Combine(Common.CommonFolder, Path.GetFileName(file.Source));
 
                     // Version present in system does not match the expected one, skip
-                    if (File.Exists(thisFileFolderName) && !FilePatchVersionCheck(thisFileFolderName, file.FileVersion, file.AssemblyVersion))
+                    if (File.Exists(commonFilePath) && !FilePatchVersionCheck(commonFilePath, file.FileVersion, file.AssemblyVersion))
                     {
                         return;
                     }
@@ -161,15 +161,15 @@ namespace MideVia.Classes.Core
                     {
                         case PatchFileAction.FileCreateOrUpdate:
                         case PatchFileAction.FileUpdateOnly:
-                            Common.FilePatch.FilePatchAddFile(file.Source, thisFileFolderName, file.Action == PatchFileAction.FileCreateOrUpdate);
+                            Common.FilePatch.FilePatchAddFile(file.Source, commonFilePath, file.Action == PatchFileAction.FileCreateOrUpdate);
                             Common.LogInThread("File copied");
                             break;
                         case PatchFileAction.FileRename:
-                            Common.FilePatch.FilePatchRenameFile(thisFileFolderName, file.NewName);
+                            Common.FilePatch.FilePatchRenameFile(commonFilePath, file.NewName);
                             Common.LogInThread("File renamed");
                             break;
                         case PatchFileAction.FileDelete:
-                            Common.FilePatch.FilePatchDeleteFile(thisFileFolderName);
+                            Common.FilePatch.FilePatchDeleteFile(commonFilePath);
                             Common.LogInThread("File deleted");
                             break;
                     }
@@ -254,11 +254,11 @@ namespace MideVia.Classes.Core
 
                                     if (isPDB)
                                     {
-                                        var fileNameWithoutExtension = string.Format("{0}.exe", Path.GetFileNameWithoutExtension(destination));
-                                        var fileNameWithoutExtensionDLL = string.Format("{0}.dll", Path.GetFileNameWithoutExtension(destination));
+                                        var exeFileName = string.Format("{0}.exe", Path.GetFileNameWithoutExtension(destination));
+                                        var dllFileName = string.Format("{0}.dll", Path.GetFileNameWithoutExtension(destination));
                                         
-                                        var itemsInDir = root.GetFiles(fileNameWithoutExtension, SearchOption.AllDirectories);
-                                        var itemsInDirDLL = root.GetFiles(fileNameWithoutExtensionDLL, SearchOption.AllDirectories);
+                                        var itemsInDir = root.GetFiles(exeFileName, SearchOption.AllDirectories);
+                                        var itemsInDirDLL = root.GetFiles(dllFileName, SearchOption.AllDirectories);
 
                                         var filesToPatch = new List<FileInfo>();
                                         
@@ -556,12 +556,12 @@ namespace MideVia.Classes.Core
 
         public void AddOrphansFilesToPatch()
         {
-            var files_folder = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Files");
-            if (Directory.Exists(files_folder))
+            var filesFolder = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Files");
+            if (Directory.Exists(filesFolder))
             {
-                var orphanAdder = new DirectoryInfo(files_folder);
+                var filesDirectory = new DirectoryInfo(filesFolder);
                 var filesSpecified = Common.Patch.Files.Select((file) => { return file.FileFolderName.ToLowerInvariant(); }).ToList();
-                var filesPresent = orphanAdder.GetFiles().Select((file) => { return file.Name.ToLowerInvariant(); }).ToList();
+                var filesPresent = filesDirectory.GetFiles().Select((file) => { return file.Name.ToLowerInvariant(); }).ToList();
 
                 var difference = filesPresent.Where((file) => { return !filesSpecified.Contains(file); }).ToList();
 

@@ -294,10 +294,10 @@ namespace MideVia.Classes.Core
 
                     break;
                 case MideVia.Classes.Objects.DatabaseType.MSSQLServer:
-                    string connectionString2 = string.Format("Server={0};Database={1};User Id={2};Password={3};",
+                    string sqlConnectionString = string.Format("Server={0};Database={1};User Id={2};Password={3};",
                         action.DatabaseScript.Server, action.DatabaseScript.Database, action.DatabaseScript.Username,
                         action.DatabaseScript.Password);
-                    using (SqlConnection connection = new SqlConnection(connectionString2))
+                    using (SqlConnection connection = new SqlConnection(sqlConnectionString))
                     {
 
                         try
@@ -353,8 +353,8 @@ namespace MideVia.Classes.Core
                     }
                     break;
                 case DatabaseType.MSSQLServerCE:
-                    string connectionString3 = string.Format("Data Source={0};Persist Security Info=False;", fullPath);
-                    using (var connection = new SqlCeConnection(connectionString3))
+                    string sqlCeConnectionString = string.Format("Data Source={0};Persist Security Info=False;", fullPath);
+                    using (var connection = new SqlCeConnection(sqlCeConnectionString))
                     {
                         try
                         {

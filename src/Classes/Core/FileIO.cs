@@ -155,7 +155,7 @@ namespace MideVia.Classes.Core
             patchWindow.Dispatcher.Invoke(new Action(delegate()
             {
                 frmServiceKillDialog dialog = patchWindow.GetNewServiceDialog();
-                dialog.frmServiceKillDialogThread(processName, fileName, processCount);
+                dialog.SetLockingProcess(processName, fileName, processCount);
                 dialog.ShowDialog();
                 result = dialog.ServiceKillDialogResult;
             }));

@@ -29,7 +29,6 @@ namespace MideVia.Classes.Core
                     fileOrDirPath = Path.Combine(Common.RootFolder, permission.FileNameOrPath.Remove(0, 1));
                 }
 
-                string backupFilePath = fileOrDirPath + "." + Common.Patch.ID + ".bak";
                 bool isDir = false;
 
                 FileAttributes attr = File.GetAttributes(fileOrDirPath); 
@@ -39,43 +38,43 @@ namespace MideVia.Classes.Core
                 }
                 if(isDir == true)
                 {
-                    DirectorySecurity fileSecurity = Directory.GetAccessControl(fileOrDirPath);
-                    AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
+                    DirectorySecurity directorySecurity = Directory.GetAccessControl(fileOrDirPath);
+                    AuthorizationRuleCollection authorizationRuleCollection = directorySecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                     var authorizationPrevList = new List<FilePermission>();
                     foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
                     {
-                        FilePermission permissionList = new FilePermission();
-                        permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                        permissionList.AccountName = accessRule.IdentityReference.Value;
-                        permissionList.AccessControlType = accessRule.AccessControlType;
-                        permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                        permissionList.PropagationFlags = accessRule.PropagationFlags;
+                        FilePermission rulePermission = new FilePermission();
+                        rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                        rulePermission.AccountName = accessRule.IdentityReference.Value;
+                        rulePermission.AccessControlType = accessRule.AccessControlType;
+                        rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                        rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                        authorizationPrevList.Add(permissionList);
+                        authorizationPrevList.Add(rulePermission);
                     }
 
                     //Apply file System rights
 
-                    fileSecurity.AddAccessRule(new FileSystemAccessRule(
+                    directorySecurity.AddAccessRule(new FileSystemAccessRule(
                         permission.AccountName,
                         (FileSystemRights)permission.FileSystemRights,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                         PropagationFlags.None,
                         permission.AccessControlType));
 
-                    var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
+                    var authorizationNewRuleCollection = directorySecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                     var authorizationCurrentList = new List<FilePermission>();
                     foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                     {
-                        FilePermission permissionList = new FilePermission();
-                        permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                        permissionList.AccountName = accessRule.IdentityReference.Value;
-                        permissionList.AccessControlType = accessRule.AccessControlType;
-                        permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                        permissionList.PropagationFlags = accessRule.PropagationFlags;
+                        FilePermission rulePermission = new FilePermission();
+                        rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                        rulePermission.AccountName = accessRule.IdentityReference.Value;
+                        rulePermission.AccessControlType = accessRule.AccessControlType;
+                        rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                        rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                        authorizationCurrentList.Add(permissionList);
+                        authorizationCurrentList.Add(rulePermission);
                     }
 
                     bool isPermissionDifferent = false;
@@ -112,7 +111,7 @@ namespace MideVia.Classes.Core
 
                     if (isPermissionDifferent == true)
                     {
-                        Directory.SetAccessControl(fileOrDirPath, fileSecurity);
+                        Directory.SetAccessControl(fileOrDirPath, directorySecurity);
 
                         //Save permission for rollback
                         Common.BackupExecutionCommand.AddFolderPermissionExecution(authorizationCurrentList, authorizationPrevList, fileOrDirPath);
@@ -130,14 +129,14 @@ namespace MideVia.Classes.Core
                     var prevAccessRuleCollection = new List<FilePermission>();
                     foreach (FileSystemAccessRule fileSystemAccessRule in authorizationRuleCollection)
                     {
-                        FilePermission permissionList = new FilePermission();
-                        permissionList.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
-                        permissionList.AccountName = fileSystemAccessRule.IdentityReference.Value;
-                        permissionList.AccessControlType = fileSystemAccessRule.AccessControlType;
-                        permissionList.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
-                        permissionList.PropagationFlags = fileSystemAccessRule.PropagationFlags;
+                        FilePermission rulePermission = new FilePermission();
+                        rulePermission.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
+                        rulePermission.AccountName = fileSystemAccessRule.IdentityReference.Value;
+                        rulePermission.AccessControlType = fileSystemAccessRule.AccessControlType;
+                        rulePermission.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
+                        rulePermission.PropagationFlags = fileSystemAccessRule.PropagationFlags;
 
-                        prevAccessRuleCollection.Add(permissionList);
+                        prevAccessRuleCollection.Add(rulePermission);
                     }
 
                     fileSecurity.AddAccessRule(new FileSystemAccessRule(permission.AccountName, (FileSystemRights)permission.FileSystemRights, permission.AccessControlType));
@@ -146,14 +145,14 @@ namespace MideVia.Classes.Core
                     var currentPermissionList = new List<FilePermission>();
                     foreach (FileSystemAccessRule fileSystemAccessRule in newAccessRuleCollection)
                     {
-                        FilePermission permissionList = new FilePermission();
-                        permissionList.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
-                        permissionList.AccountName = fileSystemAccessRule.IdentityReference.Value;
-                        permissionList.AccessControlType = fileSystemAccessRule.AccessControlType;
-                        permissionList.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
-                        permissionList.PropagationFlags = fileSystemAccessRule.PropagationFlags;
+                        FilePermission rulePermission = new FilePermission();
+                        rulePermission.FileSystemRights = (int)fileSystemAccessRule.FileSystemRights;
+                        rulePermission.AccountName = fileSystemAccessRule.IdentityReference.Value;
+                        rulePermission.AccessControlType = fileSystemAccessRule.AccessControlType;
+                        rulePermission.InheritanceFlags = fileSystemAccessRule.InheritanceFlags;
+                        rulePermission.PropagationFlags = fileSystemAccessRule.PropagationFlags;
 
-                        currentPermissionList.Add(permissionList);
+                        currentPermissionList.Add(rulePermission);
                     }
 
                     bool isPermissionDifferent = false;
@@ -210,7 +209,6 @@ namespace MideVia.Classes.Core
                 foreach (var file in files)
                 {
                     bool isDir = false;
-                    string backupFilePath = file.FullName + "." + Common.Patch.ID + ".bak";
 
                     FileAttributes attr = File.GetAttributes(file.FullName);
                     if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
@@ -219,43 +217,43 @@ namespace MideVia.Classes.Core
                     }
                     if (isDir == true)
                     {
-                        DirectorySecurity fileSecurity = Directory.GetAccessControl(file.FullName);
-                        AuthorizationRuleCollection authorizationRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
+                        DirectorySecurity directorySecurity = Directory.GetAccessControl(file.FullName);
+                        AuthorizationRuleCollection authorizationRuleCollection = directorySecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
 
                         var authorizationPrevList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
                         {
-                            FilePermission permissionList = new FilePermission();
-                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                            permissionList.AccountName = accessRule.IdentityReference.Value;
-                            permissionList.AccessControlType = accessRule.AccessControlType;
-                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+                            FilePermission rulePermission = new FilePermission();
+                            rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                            rulePermission.AccountName = accessRule.IdentityReference.Value;
+                            rulePermission.AccessControlType = accessRule.AccessControlType;
+                            rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                            rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                            authorizationPrevList.Add(permissionList);
+                            authorizationPrevList.Add(rulePermission);
                         }
 
                         //Apply file System rights
 
-                        fileSecurity.AddAccessRule(new FileSystemAccessRule(
+                        directorySecurity.AddAccessRule(new FileSystemAccessRule(
                             permission.AccountName,
                             (FileSystemRights)permission.FileSystemRights,
                             InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                             PropagationFlags.None,
                             permission.AccessControlType));
 
-                        var authorizationNewRuleCollection = fileSecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
+                        var authorizationNewRuleCollection = directorySecurity.GetAccessRules(includeExplicit: true, includeInherited: false, typeof(NTAccount));
                         var authorizationCurrentList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                         {
-                            FilePermission permissionList = new FilePermission();
-                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                            permissionList.AccountName = accessRule.IdentityReference.Value;
-                            permissionList.AccessControlType = accessRule.AccessControlType;
-                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+                            FilePermission rulePermission = new FilePermission();
+                            rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                            rulePermission.AccountName = accessRule.IdentityReference.Value;
+                            rulePermission.AccessControlType = accessRule.AccessControlType;
+                            rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                            rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                            authorizationCurrentList.Add(permissionList);
+                            authorizationCurrentList.Add(rulePermission);
                         }
 
                         bool isPermissionDifferent = false;
@@ -282,7 +280,7 @@ namespace MideVia.Classes.Core
                         }
                         if (isPermissionDifferent == true)
                         {
-                            Directory.SetAccessControl(file.FullName, fileSecurity);
+                            Directory.SetAccessControl(file.FullName, directorySecurity);
 
                             //Save permission for rollback
                             Common.BackupExecutionCommand.AddFolderPermissionExecution(authorizationCurrentList, authorizationPrevList, file.FullName);
@@ -301,14 +299,14 @@ namespace MideVia.Classes.Core
                         var authorizationPrevList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationRuleCollection)
                         {
-                            FilePermission permissionList = new FilePermission();
-                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                            permissionList.AccountName = accessRule.IdentityReference.Value;
-                            permissionList.AccessControlType = accessRule.AccessControlType;
-                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+                            FilePermission rulePermission = new FilePermission();
+                            rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                            rulePermission.AccountName = accessRule.IdentityReference.Value;
+                            rulePermission.AccessControlType = accessRule.AccessControlType;
+                            rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                            rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                            authorizationPrevList.Add(permissionList);
+                            authorizationPrevList.Add(rulePermission);
                         }
 
                         //Apply file System rights
@@ -319,14 +317,14 @@ namespace MideVia.Classes.Core
                         var authorizationCurrentList = new List<FilePermission>();
                         foreach (FileSystemAccessRule accessRule in authorizationNewRuleCollection)
                         {
-                            FilePermission permissionList = new FilePermission();
-                            permissionList.FileSystemRights = (int)accessRule.FileSystemRights;
-                            permissionList.AccountName = accessRule.IdentityReference.Value;
-                            permissionList.AccessControlType = accessRule.AccessControlType;
-                            permissionList.InheritanceFlags = accessRule.InheritanceFlags;
-                            permissionList.PropagationFlags = accessRule.PropagationFlags;
+                            FilePermission rulePermission = new FilePermission();
+                            rulePermission.FileSystemRights = (int)accessRule.FileSystemRights;
+                            rulePermission.AccountName = accessRule.IdentityReference.Value;
+                            rulePermission.AccessControlType = accessRule.AccessControlType;
+                            rulePermission.InheritanceFlags = accessRule.InheritanceFlags;
+                            rulePermission.PropagationFlags = accessRule.PropagationFlags;
 
-                            authorizationCurrentList.Add(permissionList);
+                            authorizationCurrentList.Add(rulePermission);
                         }
 
                         bool isPermissionDifferent = false;
@@ -424,123 +422,123 @@ namespace MideVia.Classes.Core
 
         public FileSystemRights GetFileSystemRights(int fileSystemRightsValue)
         {
-            List<FileSystemRights> activeFiles = new List<FileSystemRights>();
+            List<FileSystemRights> activeRights = new List<FileSystemRights>();
 
             if ((fileSystemRightsValue & (int)FileSystemRights.AppendData) == (int)FileSystemRights.AppendData)
             {
-                activeFiles.Add(FileSystemRights.AppendData);
+                activeRights.Add(FileSystemRights.AppendData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ChangePermissions) == (int)FileSystemRights.ChangePermissions)
             {
-                activeFiles.Add(FileSystemRights.ChangePermissions);
+                activeRights.Add(FileSystemRights.ChangePermissions);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.CreateDirectories) == (int)FileSystemRights.CreateDirectories)
             {
-                activeFiles.Add(FileSystemRights.AppendData);
+                activeRights.Add(FileSystemRights.AppendData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.CreateFiles) == (int)FileSystemRights.CreateFiles)
             {
-                activeFiles.Add(FileSystemRights.WriteData);
+                activeRights.Add(FileSystemRights.WriteData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Delete) == (int)FileSystemRights.Delete)
             {
-                activeFiles.Add(FileSystemRights.Delete);
+                activeRights.Add(FileSystemRights.Delete);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.DeleteSubdirectoriesAndFiles) == (int)FileSystemRights.DeleteSubdirectoriesAndFiles)
             {
-                activeFiles.Add(FileSystemRights.DeleteSubdirectoriesAndFiles);
+                activeRights.Add(FileSystemRights.DeleteSubdirectoriesAndFiles);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ExecuteFile) == (int)FileSystemRights.ExecuteFile)
             {
-                activeFiles.Add(FileSystemRights.ExecuteFile);
+                activeRights.Add(FileSystemRights.ExecuteFile);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.FullControl) == (int)FileSystemRights.FullControl)
             {
-                activeFiles.Add(FileSystemRights.FullControl);
+                activeRights.Add(FileSystemRights.FullControl);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ListDirectory) == (int)FileSystemRights.ListDirectory)
             {
-                activeFiles.Add(FileSystemRights.ReadData);
+                activeRights.Add(FileSystemRights.ReadData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Modify) == (int)FileSystemRights.Modify)
             {
-                activeFiles.Add(FileSystemRights.Modify);
+                activeRights.Add(FileSystemRights.Modify);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Read) == (int)FileSystemRights.Read)
             {
-                activeFiles.Add(FileSystemRights.Read);
+                activeRights.Add(FileSystemRights.Read);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ReadAndExecute) == (int)FileSystemRights.ReadAndExecute)
             {
-                activeFiles.Add(FileSystemRights.ReadAndExecute);
+                activeRights.Add(FileSystemRights.ReadAndExecute);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ReadAttributes) == (int)FileSystemRights.ReadAttributes)
             {
-                activeFiles.Add(FileSystemRights.ReadAttributes);
+                activeRights.Add(FileSystemRights.ReadAttributes);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ReadData) == (int)FileSystemRights.ReadData)
             {
-                activeFiles.Add(FileSystemRights.ReadData);
+                activeRights.Add(FileSystemRights.ReadData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ReadExtendedAttributes) == (int)FileSystemRights.ReadExtendedAttributes)
             {
-                activeFiles.Add(FileSystemRights.ReadExtendedAttributes);
+                activeRights.Add(FileSystemRights.ReadExtendedAttributes);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.ReadPermissions) == (int)FileSystemRights.ReadPermissions)
             {
-                activeFiles.Add(FileSystemRights.ReadPermissions);
+                activeRights.Add(FileSystemRights.ReadPermissions);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Synchronize) == (int)FileSystemRights.Synchronize)
             {
-                activeFiles.Add(FileSystemRights.Synchronize);
+                activeRights.Add(FileSystemRights.Synchronize);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.TakeOwnership) == (int)FileSystemRights.TakeOwnership)
             {
-                activeFiles.Add(FileSystemRights.TakeOwnership);
+                activeRights.Add(FileSystemRights.TakeOwnership);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Traverse) == (int)FileSystemRights.Traverse)
             {
-                activeFiles.Add(FileSystemRights.ExecuteFile);
+                activeRights.Add(FileSystemRights.ExecuteFile);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.Write) == (int)FileSystemRights.Write)
             {
-                activeFiles.Add(FileSystemRights.Write);
+                activeRights.Add(FileSystemRights.Write);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.WriteAttributes) == (int)FileSystemRights.WriteAttributes)
             {
-                activeFiles.Add(FileSystemRights.WriteAttributes);
+                activeRights.Add(FileSystemRights.WriteAttributes);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.WriteData) == (int)FileSystemRights.WriteData)
             {
-                activeFiles.Add(FileSystemRights.WriteData);
+                activeRights.Add(FileSystemRights.WriteData);
             }
             if ((fileSystemRightsValue & (int)FileSystemRights.WriteExtendedAttributes) == (int)FileSystemRights.WriteExtendedAttributes)
             {
-                activeFiles.Add(FileSystemRights.WriteExtendedAttributes);
+                activeRights.Add(FileSystemRights.WriteExtendedAttributes);
             }
             // Generic read
             if ((fileSystemRightsValue & (int)GenericRights.GENERIC_READ) == (int)GenericRights.GENERIC_READ)
             {
-                activeFiles.Add(FileSystemRights.Read);
+                activeRights.Add(FileSystemRights.Read);
             }
             // Generic write
             if ((fileSystemRightsValue & (int)GenericRights.GENERIC_WRITE) == (int)GenericRights.GENERIC_WRITE)
             {
-                activeFiles.Add(FileSystemRights.Write);
+                activeRights.Add(FileSystemRights.Write);
             }
             // Generic execute
             if ((fileSystemRightsValue & (int)GenericRights.GENERIC_EXECUTE) == (int)GenericRights.GENERIC_EXECUTE)
             {
-                activeFiles.Add(FileSystemRights.ExecuteFile);
+                activeRights.Add(FileSystemRights.ExecuteFile);
             }
             // Generic all
             if ((fileSystemRightsValue & (int)GenericRights.GENERIC_ALL) == (int)GenericRights.GENERIC_ALL)
             {
-                activeFiles.Add(FileSystemRights.FullControl);
+                activeRights.Add(FileSystemRights.FullControl);
             }
 
             FileSystemRights returnRights = 0;
-            foreach (FileSystemRights rights in activeFiles)
+            foreach (FileSystemRights rights in activeRights)
             {
                 returnRights = returnRights | rights;
             }

@@ -61,8 +61,8 @@ namespace MideVia.Classes.Core
                     case XMLChangeType.AttributeAdd:
                         foreach (var element in elementSelected)
                         {
-                            XAttribute newElement = new XAttribute(xmlChange.Text, xmlChange.Value);
-                            element.Add(newElement);
+                            XAttribute newAttribute = new XAttribute(xmlChange.Text, xmlChange.Value);
+                            element.Add(newAttribute);
                             Common.LogInThread("Attribute Added");
                         }
                         break;
