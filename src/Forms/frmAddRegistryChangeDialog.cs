@@ -21,7 +21,7 @@ namespace MideVia.Forms
 			PopulateActions();
 			PopulateValueTypes();
 		}
-		public frmAddRegistryChangeDialog(MideVia.Classes.Objects.RegistryChange registryChange)
+		public frmAddRegistryChangeDialog(RegistryChange registryChange)
 		{
 			InitializeComponent();
 			PopulateBitness();
@@ -49,7 +49,7 @@ namespace MideVia.Forms
 			}
 		}
 
-		public MideVia.Classes.Objects.RegistryChange RegistryChange
+		public RegistryChange RegistryChange
 		{
 			get;
 			set;
@@ -57,8 +57,8 @@ namespace MideVia.Forms
 
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
-			this.RegistryChange = new MideVia.Classes.Objects.RegistryChange();
-			this.RegistryChange.Action = (MideVia.Classes.Objects.RegistryAction)Convert.ToInt32(cmbActions.SelectedValue);
+			this.RegistryChange = new RegistryChange();
+			this.RegistryChange.Action = (RegistryAction)Convert.ToInt32(cmbActions.SelectedValue);
 			this.RegistryChange.KeyPath = txtRegPath.Text;
 			this.RegistryChange.ValueName = txtValueName.Text;
 			this.RegistryChange.ValueData = txtValueData.Text;

@@ -42,7 +42,7 @@ namespace MideVia.Forms
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
-            Guid depGuid = new Guid();
+            Guid depGuid;
             bool isValidGuid = Guid.TryParse(txtPatchID.Text, out depGuid);
 
             if (isValidGuid)

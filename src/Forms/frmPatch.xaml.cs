@@ -455,10 +455,10 @@ namespace MideVia.Forms
                 Common.FileCore.AddOrphansFilesToPatch();
 
                 // This will perform the core updates, think of it as the progress bar of patching (Ex. 1/4: Patching Files)
-                List<MideVia.Classes.Objects.Task> patchTasks = Common.Patch.Tasks;
+                List<Task> patchTasks = Common.Patch.Tasks;
 
                 // Patch!
-                foreach (MideVia.Classes.Objects.Task task in patchTasks)
+                foreach (Task task in patchTasks)
                 {
                     // Skip tasks for different bit systems
                     if (!Common.IsTaskMatchBitness(task))
@@ -605,7 +605,7 @@ namespace MideVia.Forms
                 Common.LogInThread("Checking for condition: {0}", obj.GetConditionDescription());
 
                 string paramaterString = condition.Paramaters.Replace("[ROOT]", string.Format("\"{0}\"", Common.RootFolder));
-                bool result = obj.GetConditionResult(MideVia.Classes.Core.ProcessCommand.CommandLineToArgs(paramaterString));
+                bool result = obj.GetConditionResult(ProcessCommand.CommandLineToArgs(paramaterString));
 
                 if (condition.ExpectedResult != result)
                 {
@@ -643,7 +643,7 @@ namespace MideVia.Forms
                 }
 
                 // Deserialize the rollback
-                List<PatchExcecution> patches = new List<PatchExcecution>();
+                List<PatchExcecution> patches;
                 using (FileStream fs = new FileStream(PatchBackupFile, System.IO.FileMode.Open))
                 {
                     XmlSerializer mySerializer = new XmlSerializer(typeof(List<PatchExcecution>));
@@ -651,14 +651,14 @@ namespace MideVia.Forms
                 }
 
                 Common.LogInThread("-----------------------------");
-                Common.LogInThread(string.Format("Reversing {0} executions.", patches.Count));
+                Common.LogInThread("Reversing {0} executions.", patches.Count);
                 Common.LogInThread("-----------------------------");
 
                 foreach (PatchExcecution execution in patches)
                 {
                     switch (execution.Type)
                     {
-                        case MideVia.Classes.Objects.ExecutionType.ServiceStatusChange:
+                        case ExecutionType.ServiceStatusChange:
 
                             Common.LogInThread("-----------------------------");
                             Common.ServiceCommand.ServiceRollback(execution.Action as ServiceAction);
@@ -666,77 +666,77 @@ namespace MideVia.Forms
                             break;
 
                         // File Execution Cases
-                        case MideVia.Classes.Objects.ExecutionType.BackedUpAndCopiedExistingFile:
+                        case ExecutionType.BackedUpAndCopiedExistingFile:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.CopyFileRollback(execution.Action as BackupFileAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.BackedUpExistingFolder:
+                        case ExecutionType.BackedUpExistingFolder:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.CopyFolderRollback(execution.Action as BackupFolderAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.AddedNewFile:
+                        case ExecutionType.AddedNewFile:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.NewFileRollback(execution.Action as AddedNewFileAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.AddedNewFolder:
+                        case ExecutionType.AddedNewFolder:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.NewFolderRollback(execution.Action as AddedNewFolderAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.PermissionSetFolder:
+                        case ExecutionType.PermissionSetFolder:
 
                             Common.LogInThread("-----------------------------");
                             Common.Permission.PermissionFolderRollback(execution.Action as PermissionSetFolderAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.PermissionSetFile:
+                        case ExecutionType.PermissionSetFile:
 
                             Common.LogInThread("-----------------------------");
                             Common.Permission.PermissionFileRollback(execution.Action as PermissionSetFileAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.RegistryChange:
+                        case ExecutionType.RegistryChange:
 
                             Common.LogInThread("-----------------------------");
                             Common.RegistryCommand.RegistryRollback(execution.Action as RegistryChangeAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.RenameFile:
+                        case ExecutionType.RenameFile:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.RenameFileRollback(execution.Action as FileRenameAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.RenameFolder:
+                        case ExecutionType.RenameFolder:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.RenameFolderRollback(execution.Action as FolderRenameAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.DBChange:
+                        case ExecutionType.DBChange:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.DBChangeRollback(execution.Action as DatabaseChangeAction);
                             Common.LogInThread("-----------------------------");
                             break;
 
-                        case MideVia.Classes.Objects.ExecutionType.ProcessChange:
+                        case ExecutionType.ProcessChange:
 
                             Common.LogInThread("-----------------------------");
                             Common.FilePatch.ProcessCallRollback(execution.Action as ProcessAction);
@@ -746,7 +746,7 @@ namespace MideVia.Forms
                 }
 
                 // Restart all services that were stopped at startup of service manager (they should still be started)
-                List <PatchExcecution> serviceManagerStart = patches.Where(execution => execution.Type == MideVia.Classes.Objects.ExecutionType.ServiceStatusChange &&
+                List <PatchExcecution> serviceManagerStart = patches.Where(execution => execution.Type == ExecutionType.ServiceStatusChange &&
                     (execution.Action as ServiceAction).Status == ServiceControllerStatus.Stopped).ToList();
                 foreach (PatchExcecution execution in serviceManagerStart)
                 {

@@ -77,7 +77,7 @@ namespace MideVia.Forms
                     release.Build = this.txtBuildNumber.Text;
                     release.Date = DateTime.Now;
                     release.Name = this.txtPatchName.Text;
-                    release.Severity = (PatchSeverity)int.Parse(((object)(this.cmbStatus.SelectedValue)).ToString());
+                    release.Severity = (PatchSeverity)int.Parse(this.cmbStatus.SelectedValue.ToString());
                     release.ReadMe = _patch.Description;
                     release.Url = this.txtDownloadURL.Text;
                     release.Id = _patch.ID.ToString();

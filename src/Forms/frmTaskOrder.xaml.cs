@@ -13,14 +13,14 @@ namespace MideVia.Forms
     public partial class frmTaskOrder : Window
     {
         public Patch Patch { get; set; }
-        public ObservableCollection<MideVia.Classes.Objects.Task> Tasks { get; set; }
+        public ObservableCollection<Task> Tasks { get; set; }
 
         public frmTaskOrder(Patch patch)
         {
             InitializeComponent();
 
             Patch = patch;
-            Tasks = new ObservableCollection<MideVia.Classes.Objects.Task>(patch.Tasks);
+            Tasks = new ObservableCollection<Task>(patch.Tasks);
             Bind();
 
             //Drag n Drop List items

@@ -123,9 +123,6 @@ namespace MideVia.Classes.Core
                     return;
             }
 
-            var destinationPatchDestination = Path.Combine(Common.PatchFolderPath, string.Format("{0}.bak", file.FileFolderName));
-            destinationPatchDestination = FilePatchHandleSameFilename(destinationPatchDestination, isDirectory);
-
             string sourcePath = null;
             string sourceItemName = null;
 
@@ -584,15 +581,7 @@ namespace MideVia.Classes.Core
 
         public string FilePatchHandleSameFilename(string fullFilePath, bool isDirectory = false)
         {
-            var fileOrFolderName = string.Empty;
-            if (isDirectory)
-            {
-                fileOrFolderName = Path.GetFileName(fullFilePath);
-            }
-            else
-            {
-                fileOrFolderName = Path.GetFileName(fullFilePath);
-            }
+            var fileOrFolderName = Path.GetFileName(fullFilePath);
 
             // store new name if other files are already present in the folder
             var num = 1;

@@ -268,7 +268,7 @@ namespace MideVia.Classes.Core
             DatabaseType type = action.DatabaseScript.DatabaseType;
             switch (type)
             {
-                case MideVia.Classes.Objects.DatabaseType.MSAccess:
+                case DatabaseType.MSAccess:
                     string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};User Id=admin;Password=;", fullPath);
                     using (OleDbConnection connection = new OleDbConnection(connectionString))
                     {
@@ -293,7 +293,7 @@ namespace MideVia.Classes.Core
                     }
 
                     break;
-                case MideVia.Classes.Objects.DatabaseType.MSSQLServer:
+                case DatabaseType.MSSQLServer:
                     string sqlConnectionString = string.Format("Server={0};Database={1};User Id={2};Password={3};",
                         action.DatabaseScript.Server, action.DatabaseScript.Database, action.DatabaseScript.Username,
                         action.DatabaseScript.Password);

@@ -95,8 +95,6 @@ namespace MideVia.Classes.Core
                         }
                         else
                         {
-                            DirectoryInfo patchDirectoryInfo = new DirectoryInfo(Common.PatchFolderPath);
-
                             Process p = new Process();
                             try
                             {

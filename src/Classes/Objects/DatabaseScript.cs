@@ -17,9 +17,7 @@ namespace MideVia.Classes.Objects
 
         public DatabaseScript Duplicate()
         {
-            DatabaseScript ds = (DatabaseScript)this.MemberwiseClone();
-
-            return ds;
+            return (DatabaseScript)this.MemberwiseClone();
         }
 
         public override string ToString()
@@ -31,7 +29,7 @@ namespace MideVia.Classes.Objects
 
                     if (Constants.IsTokenString(Database))
                     {
-                        dbName = Localization.Localizer.GetString((Database.Replace("#", string.Empty)));
+                        dbName = Localization.Localizer.GetString(Database.Replace("#", string.Empty));
                     }
 
                     return string.Format(Localization.Localizer.GetString("FrameworkDatabaseScriptDisplay"), Server, dbName);
