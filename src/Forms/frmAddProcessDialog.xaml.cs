@@ -197,11 +197,11 @@ namespace MideVia.Forms
 
         private void btnReferences_Click(object sender, RoutedEventArgs e)
         {
-            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(referenceList ?? ProcessCall.ReferenceList);
-            if (frmAdd.ShowDialog().Value)
+            frmMultipleFileSelecter fileSelecter = new frmMultipleFileSelecter(referenceList ?? ProcessCall.ReferenceList);
+            if (fileSelecter.ShowDialog().Value)
             {
                 referenceList = new List<string>();
-                foreach (string file in frmAdd.Files)
+                foreach (string file in fileSelecter.Files)
                 {
                     if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(Path.GetFileName(file)), StringComparison.OrdinalIgnoreCase))
                         File.Copy(file, Path.GetFileName(file), true);
@@ -212,11 +212,11 @@ namespace MideVia.Forms
 
         private void btnRollbackReferences_Click(object sender, RoutedEventArgs e)
         {
-            frmMultipleFileSelecter frmAdd = new frmMultipleFileSelecter(rollbackReferenceList ?? ProcessCall.RollbackReferenceList);
-            if (frmAdd.ShowDialog().Value)
+            frmMultipleFileSelecter fileSelecter = new frmMultipleFileSelecter(rollbackReferenceList ?? ProcessCall.RollbackReferenceList);
+            if (fileSelecter.ShowDialog().Value)
             {
                 rollbackReferenceList = new List<string>();
-                foreach (string file in frmAdd.Files)
+                foreach (string file in fileSelecter.Files)
                 {
                     if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(Path.GetFileName(file)), StringComparison.OrdinalIgnoreCase))
                         File.Copy(file, Path.GetFileName(file), true);

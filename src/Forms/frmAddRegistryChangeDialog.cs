@@ -90,19 +90,19 @@ namespace MideVia.Forms
 
 		private void txtRegPath_Populating(object sender, PopulatingEventArgs e)
 		{
-			List<string> dict = new List<string>();
-			dict.Add("Antispam");
-			dict.Add("Backend");
-			dict.Add("Config");
-			dict.Add("EmailSecurity");
-			dict.Add("Ext");
-			dict.Add("LicSvc");
-			dict.Add("Setup");
-			dict.Add("StandardSchema");
-			dict.Add("UL");
-			dict.Add("UnpackingEngine");
-			dict.Add("WwwConf");
-			txtRegPath.ItemsSource = dict;
+			List<string> keyPaths = new List<string>();
+			keyPaths.Add("Antispam");
+			keyPaths.Add("Backend");
+			keyPaths.Add("Config");
+			keyPaths.Add("EmailSecurity");
+			keyPaths.Add("Ext");
+			keyPaths.Add("LicSvc");
+			keyPaths.Add("Setup");
+			keyPaths.Add("StandardSchema");
+			keyPaths.Add("UL");
+			keyPaths.Add("UnpackingEngine");
+			keyPaths.Add("WwwConf");
+			txtRegPath.ItemsSource = keyPaths;
 			txtRegPath.PopulateComplete();
 		}
 

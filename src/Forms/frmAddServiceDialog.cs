@@ -59,21 +59,21 @@ namespace MideVia.Forms
 
 		private void txtService_Populating(object sender, PopulatingEventArgs e)
 		{
-			List<string> dict = new List<string>();
-			dict.Add("listserv");
-			dict.Add("gfiasmlhost");
-			dict.Add("gfiscans");
-			dict.Add("msecavupdate");
-			dict.Add("gfiscanm");
-			dict.Add("msecmlhost");
-			dict.Add("gfimetrxsvc");
-			dict.Add("gfiasmsecatt");
-			dict.Add("csecmlhost");
-			dict.Add("gfipop2exch");
-			dict.Add("gfibackend");
-			dict.Add("gfimesattendant");
-			dict.Add("IISAdmin");
-			txtService.ItemsSource = dict;
+			List<string> serviceNames = new List<string>();
+			serviceNames.Add("listserv");
+			serviceNames.Add("gfiasmlhost");
+			serviceNames.Add("gfiscans");
+			serviceNames.Add("msecavupdate");
+			serviceNames.Add("gfiscanm");
+			serviceNames.Add("msecmlhost");
+			serviceNames.Add("gfimetrxsvc");
+			serviceNames.Add("gfiasmsecatt");
+			serviceNames.Add("csecmlhost");
+			serviceNames.Add("gfipop2exch");
+			serviceNames.Add("gfibackend");
+			serviceNames.Add("gfimesattendant");
+			serviceNames.Add("IISAdmin");
+			txtService.ItemsSource = serviceNames;
 			txtService.PopulateComplete();
 		}
 	}

@@ -600,12 +600,12 @@ namespace MideVia.Forms
                     .Where(t => t.GetInterfaces()
                     .Contains(typeof(IPatchConditionPlugin))).First();
 
-                IPatchConditionPlugin obj = (IPatchConditionPlugin)Activator.CreateInstance(pluginType);
+                IPatchConditionPlugin conditionPlugin = (IPatchConditionPlugin)Activator.CreateInstance(pluginType);
 
-                Common.LogInThread("Checking for condition: {0}", obj.GetConditionDescription());
+                Common.LogInThread("Checking for condition: {0}", conditionPlugin.GetConditionDescription());
 
                 string paramaterString = condition.Paramaters.Replace("[ROOT]", string.Format("\"{0}\"", Common.RootFolder));
-                bool result = obj.GetConditionResult(ProcessCommand.CommandLineToArgs(paramaterString));
+                bool result = conditionPlugin.GetConditionResult(ProcessCommand.CommandLineToArgs(paramaterString));
 
                 if (condition.ExpectedResult != result)
                 {
