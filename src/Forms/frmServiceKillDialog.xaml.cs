@@ -17,8 +17,6 @@ namespace MideVia.Forms
 
         public void SetLockingProcess(string processName, string fileName, int processCount)
         {
-            InitializeComponent();
-
             if(processCount < 2)
                 btnSkip.Visibility = Visibility.Hidden;
 

@@ -95,17 +95,9 @@ namespace MideVia.Classes.Core
                         }
                         else
                         {
-                            Process p = new Process();
-                            try
+                            using (Process p = Process.Start("regedit.exe", string.Format("/e \"{0}\" \"{1}\"", regBackupFileName, registryModifyKey.Name)))
                             {
-                                p.StartInfo.FileName = "regedit.exe";
-                                p.StartInfo.UseShellExecute = false;
-                                p = Process.Start("regedit.exe", string.Format("/e \"{0}\" \"{1}\"", regBackupFileName, registryModifyKey.Name));
                                 p.WaitForExit();
-                            }
-                            finally
-                            {
-                                p.Dispose();
                             }
 
                             Common.LogInThread("Key backed up");
